@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using SimpleJSON;
+using UnityEngine;
+
+namespace WorkingHero.Data
+{
+    /// <summary>
+    /// One battle step read from JSON: picks self or opponent, changes one property by a variable's
+    /// value, then applies an optional limit.
+    /// </summary>
+    public class BattleOperation : Model
+    {
+        public BattleOperation(JSONNode json)
+            : base(json)
+        {
+
+        }
+
+        public string target
+        {
+            get
+            {
+                return Get<string>("target");
+            }
+        }
+
+        public string type
+        {
+            get
+            {
+                return Get<string>("type");
+            }
+        }
+
+        public string propertyKey
+        {
+            get
+            {
+                return Get<string>("propertyKey");
+            }
+        }
+
+        public int variableIndex
+        {
+            get
+            {
+                return Get("variableIndex");
+            }
+        }
+
+        public string limitType
+        {
+            get
+            {
+                return Get<string>("limitType");
+            }
+        }
+
+        public string limitPropertyKey
+        {
+            get
+            {
+                return Get<string>("limitPropertyKey");
+            }
+        }
+
+        /// <summary>
+        /// The property value is read as float, changed, clamped, then written back converted to
+        /// the property's original runtime type.
+        /// </summary>
+        public virtual void Execute(Player self, List<Variable> variables, Player opponent, Model model, Action checkVictory)
+        {
+            // Any target other than "self", including null, resolves to the opponent.
+            var target = this.target == "self" ? self : opponent;
+            var parsedVariable = Convert.ToSingle(target[this.propertyKey]);
+
+            // Throws if variableIndex is outside the variables list; a missing "variableIndex"
+            // reads as 0.
+            var adjustment = variables[this.variableIndex].AsFloat(self, variables, model, opponent);
+
+            Debug.Log("BattleOperation:\noriginal --- target: " + this.target + ", property: " + propertyKey + ", value: " + target[this.propertyKey] + ", adjustment: " + adjustment);
+
+            // An unknown type leaves the value unchanged, but the limit and write-back below still
+            // run.
+            switch (this.type)
+            {
+                case "set":
+                    parsedVariable = adjustment;
+                    break;
+                case "add":
+                    parsedVariable += adjustment;
+                    break;
+                case "minus":
+                    parsedVariable -= adjustment;
+                    break;
+                case "multiply":
+                    parsedVariable *= adjustment;
+                    break;
+            }
+
+            // The limit runs after the operation, so an "add" of 30 to 90 with an upper limit of
+            // 100 stores 100.
+            if (!string.IsNullOrEmpty(limitType))
+            {
+                switch (this.limitType)
+                {
+                    case "upper":
+                        var newValue = Convert.ToSingle(target[this.limitPropertyKey]);
+                        parsedVariable = Math.Min(newValue, parsedVariable);
+                        break;
+                    case "lower":
+                        var oldValue = Convert.ToSingle(target[this.limitPropertyKey]);
+                        parsedVariable = Math.Max(oldValue, parsedVariable);
+                        break;
+                    case "upperVariable":
+                        // In the variable cases, limitPropertyKey holds an index into variables,
+                        // not a property name.
+                        parsedVariable = Math.Min(variables[Convert.ToInt16(this.limitPropertyKey)].AsFloat(self, variables, model, opponent), parsedVariable);
+                        break;
+                    case "lowerVarialbe":
+                        parsedVariable = Math.Max(variables[Convert.ToInt16(this.limitPropertyKey)].AsFloat(self, variables, model, opponent), parsedVariable);
+                        break;
+                    // In the constant cases, limitPropertyKey holds the number itself.
+                    case "upperConstant":
+                        parsedVariable = Math.Min(Convert.ToSingle(this.limitPropertyKey), parsedVariable);
+                        break;
+                    case "lowerConstant":
+                        parsedVariable = Math.Max(Convert.ToSingle(this.limitPropertyKey), parsedVariable);
+                        break;
+                    case ">=0":
+                        parsedVariable = Math.Max(0, parsedVariable);
+                        break;
+                }
+            }
+
+            // Converting back to an int property truncates toward zero, so 7.9 is stored as 7.
+            target[this.propertyKey] = Convert.ChangeType(parsedVariable, target[this.propertyKey].GetType());
+
+            // The cast truncates too, so health of 0.5 counts as 0 and triggers the victory check.
+            if (this.propertyKey == "health" && (int)parsedVariable <= 0)
+            {
+                checkVictory();
+            }
+
+            Debug.Log("BattleOperation\nafter --- target: " + this.target + ", property: " + propertyKey + ", value: " + target[this.propertyKey]);
+        }
+    }
+}

@@ -1,0 +1,320 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using SimpleJSON;
+using System;
+
+namespace WorkingHero.Data
+{
+    using WorkingHero.Helper;
+
+    /// <summary>
+    /// Base wrapper around a JSON node, with dotted-path get/set and label refresh.
+    /// </summary>
+    public class Model
+    {
+        public SimpleJSON.JSONNode jsonNode;
+
+        public string json_path;
+
+        public Dictionary<string, List<LabelHelper>> listenedLabels = new Dictionary<string, List<LabelHelper>>();
+
+        public Model()
+        {
+            this.jsonNode = null;
+        }
+
+        public Model(JSONNode node)
+        {
+            this.jsonNode = node;
+        }
+
+        /// <summary>
+        /// Only stores the path; Init must be called before any read.
+        /// </summary>
+        public Model(string json_path)
+        {
+            this.json_path = json_path;
+        }
+
+        /// <summary>
+        /// Loads from Resources without the .json extension; on failure it only logs, leaving
+        /// jsonNode as it was.
+        /// </summary>
+        public void Init()
+        {
+            try
+            {
+                TextAsset txt = Resources.Load<TextAsset>(json_path.Replace(".json", string.Empty));
+                this.jsonNode = JSON.Parse(txt.text);
+            }
+            catch (Exception ex)
+            {
+                Debug.Log(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Paths are dot-separated, with numeric parts used as array indexes: "levels.0.price".
+        /// </summary>
+        public JSONNode GetJSON(string propertyKey)
+        {
+            // Throws on an empty key or when nothing has been loaded, before any lookup.
+            if (string.IsNullOrEmpty(propertyKey) || this.jsonNode == null)
+            {
+                throw new System.NullReferenceException();
+            }
+
+            string[] indexes = propertyKey.Split(new[] { '.' });
+
+            SimpleJSON.JSONNode selectedNode = this.jsonNode;
+            try
+            {
+                foreach (string index in indexes)
+                {
+                    var num = 0;
+                    if (int.TryParse(index, out num))
+                    {
+                        selectedNode = selectedNode[num];
+                    }
+                    else
+                    {
+                        selectedNode = selectedNode[index];
+                    }
+                }
+
+                return selectedNode;
+            }
+            catch (Exception)
+            {
+            }
+
+            // On failure returns a node made from an empty string, never null.
+            return string.Empty;
+        }
+
+        public int Get(string propertyKey)
+        {
+            return Get<int>(propertyKey);
+        }
+        
+        /// <summary>
+        /// A path segment that parses as int is always used as an index, even on objects.
+        /// </summary>
+        public T Get<T>(string propertyKey)
+        {
+            if (string.IsNullOrEmpty(propertyKey) || this.jsonNode == null)
+            {
+                throw new System.NullReferenceException();
+            }
+
+            string[] indexes = propertyKey.Split(new[] { '.' });
+
+            SimpleJSON.JSONNode selectedNode = this.jsonNode;
+            try
+            {
+                foreach (string index in indexes)
+                {
+                    var num = 0;
+                    if (int.TryParse(index, out num))
+                    {
+                        selectedNode = selectedNode[num];
+                    }
+                    else
+                    {
+                        selectedNode = selectedNode[index];
+                    }
+                }
+
+                // Convert failures, such as text read as int, are swallowed and return default(T).
+                return (T)Convert.ChangeType(selectedNode.Value, typeof(T));
+            }
+            catch (Exception)
+            {
+            }
+
+            return default(T);
+        }
+
+        public void Set(string propertyKey, int value)
+        {
+            Set(propertyKey, value.ToString());
+        }
+
+        /// <summary>
+        /// Creates missing intermediate nodes, writes the value as a string at the last segment,
+        /// then refreshes labels bound to the full key.
+        /// </summary>
+        public void Set(string propertyKey, string value)
+        {
+            if (string.IsNullOrEmpty(propertyKey) || this.jsonNode == null)
+            {
+                throw new System.NullReferenceException();
+            }
+
+            string[] indexes = propertyKey.Split(new[] { '.' });
+
+            var length = indexes.Length;
+            SimpleJSON.JSONNode selectedNode = this.jsonNode;
+            foreach (string index in indexes)
+            {
+                // length counts the segments left; 1 means this is the last one.
+                if (length == 1)
+                {
+                    selectedNode[index] = new JSONData(value);
+                    break;
+                }
+                else
+                {
+                    // An absent child compares equal to an empty string; a placeholder is added so
+                    // the walk can go on.
+                    if (selectedNode[index] == string.Empty)
+                    {
+                        selectedNode.Add(index, new JSONData(string.Empty));
+                    }
+
+                    selectedNode = selectedNode[index];
+                    length--;
+                }
+            }
+
+            RefreshLabel(propertyKey);
+        }
+
+        /// <summary>
+        /// Only labels registered under the exact full key are refreshed.
+        /// </summary>
+        public void RefreshLabel(string propertyKey)
+        {
+            if (this.listenedLabels.ContainsKey(propertyKey))
+            {
+                foreach (var labelHelper in this.listenedLabels[propertyKey])
+                {
+                    labelHelper.Refresh();
+                }
+            }
+        }
+
+        public List<T> GetCollection<T>()
+        {
+            return GetCollection<T>(null);
+        }
+
+        /// <summary>
+        /// Wraps each child as a plain Model; T must accept a Model through Convert.ChangeType or
+        /// the cast throws.
+        /// </summary>
+        public List<T> GetCollection<T>(string propertyKey, bool random = false)
+        {
+            var collection = new List<T>();
+            var jsonNode = string.IsNullOrEmpty(propertyKey) ? this.jsonNode : this.jsonNode[propertyKey];
+
+            foreach (JSONNode node in jsonNode.Children)
+            {
+                var model = new Model(node);
+                collection.Add((T)Convert.ChangeType(model, typeof(T)));
+            }
+
+            // Shuffles by sorting on random keys, drawn from a new Random each call.
+            if (random)
+            {
+                System.Random rnd = new System.Random();
+                collection = collection.OrderBy(x => rnd.Next()).ToList();
+            }
+
+            return collection;
+        }
+
+        /// <summary>
+        /// A real C# property wins over a JSON field of the same name; otherwise the JSON value is
+        /// read as int.
+        /// </summary>
+        public object this[string propertyName]
+        {
+            get
+            {
+                if (this.GetType().GetProperty(propertyName) != null)
+                {
+                    return this.GetType().GetProperty(propertyName).GetValue(this, null);
+                }
+                else
+                {
+                    return Get(propertyName);
+                }
+            }
+            set
+            {
+                if (this.GetType().GetProperty(propertyName) != null)
+                {
+                    this.GetType().GetProperty(propertyName).SetValue(this, value, null);
+                }
+                else
+                {
+                    // JSON writes store value.ToString(), so a float 3.5 is stored as text.
+                    this.Set(propertyName, value.ToString());
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Update definition: variables plus a list of property changes, built once.
+    /// </summary>
+    public class Update : Model
+    {
+        public Update(JSONNode json)
+            : base(json)
+        {
+            this.jsonNode = json;
+
+            foreach (JSONNode node in jsonNode["variables"].Children)
+            {
+                variables.Add(new Variable(node));
+            }
+
+            foreach (JSONNode node in jsonNode["changes"].Children)
+            {
+                changes.Add(new Change(node));
+            }
+        }
+
+        public List<Change> changes = new List<Change>();
+        public List<Variable> variables = new List<Variable>();
+    }
+
+    /// <summary>
+    /// One change step: a type, a target property, and an integer value.
+    /// </summary>
+    public class Change : Model
+    {
+        public Change(JSONNode json)
+            : base(json)
+        {
+            this.jsonNode = json;
+        }
+
+        public string type
+        {
+            get
+            {
+                return Get<string>("type");
+            }
+        }
+
+        public string propertyKey
+        {
+            get
+            {
+                return Get<string>("propertyKey");
+            }
+        }
+
+        public int value
+        {
+            get
+            {
+                return Get("value");
+            }
+        }
+    }
+}
