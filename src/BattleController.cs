@@ -627,12 +627,12 @@ public class BattleController : MonoBehaviour {
 		yield return new WaitForSeconds(waitseconds - 0.2f);
 		StartCoroutine(StopGridMask());
 		self.exposure += 1;
+		// Integer steps: opponent experience 50, mind 20 and extra 10 give 50 * 120 / 100 = 60,
+		// then 60 * 110 / 100 = 66. The victory notice below shows the same number.
+		int experienceGained = opponent.experience * (self.mind + 100) / 100 * (gameController.player.battleExperiencePercentExtra + 100) / 100;
 		if (isVictory) {
 			self.mood += self.moodBattleVictory;
-			// Integer steps: opponent experience 50, mind 20 and extra 10 give 50 * 120 / 100 =
-			// 60, then 60 * 110 / 100 = 66. The notice below uses only the mind factor, so it may
-			// show a smaller number.
-			self.experience += opponent.experience * (self.mind + 100) / 100 * (gameController.player.battleExperiencePercentExtra + 100) / 100;
+			self.experience += experienceGained;
 			self.fitness += self.fitnessBattleVictory;
 		} else {
 			self.mood += self.moodBattleDefeat;
@@ -649,7 +649,7 @@ public class BattleController : MonoBehaviour {
 		};
 
 		if (isVictory) {
-			gameController.noticeHelper.StartNotice(GameController.notices.GetNoticeById("experience"), battleEndCallback, "+" + ((int)(opponent.experience * (1 + self.mind * 0.01f))).ToString(), 1);
+			gameController.noticeHelper.StartNotice(GameController.notices.GetNoticeById("experience"), battleEndCallback, "+" + experienceGained.ToString(), 1);
 		} else {
 			gameController.noticeHelper.StartNotice(GameController.notices.GetNoticeById("battleEnd2"), battleEndCallback, (string)null, -1);
 		}

@@ -635,10 +635,10 @@ namespace WorkingHero.Data
         public int equipmentAmount { 
             get {
                 var equipments = this.GetCollection<Model>("equipments", false);
-                // Entries flagged ignoreCapacity do not count against capacity. The others add up
-                // by level, not by number.
+                // Entries whose catalog equipment is flagged ignoreCapacity do not count against
+                // capacity. The others add up by level, not by number.
                 return equipments
-                    .Where(equipment => !equipment.Get<bool>("ignoreCapacity"))
+                    .Where(equipment => !GameController.equipments.collection.Any(e => e.id == equipment.Get<string>("id") && e.ignoreCapacity))
                     .Sum(item => item.Get("level"));
             }
         }

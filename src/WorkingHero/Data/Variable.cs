@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using SimpleJSON;
 using WorkingHero.Controller;
-using WorkingHero.UI;
 
 namespace WorkingHero.Data
 {

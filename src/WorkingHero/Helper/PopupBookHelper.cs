@@ -119,7 +119,7 @@ namespace WorkingHero.Helper
                 return;
             }
             // Cash is taken before the operations run, so they see the reduced balance.
-            gameController.player.cash -= price;
+            gameController.player.cash -= (int)price;
             foreach (Operation operation in book.operations)
             {
                 operation.Execute(gameController.player, book.variables, new Model(book.jsonNode));

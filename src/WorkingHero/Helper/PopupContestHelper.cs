@@ -113,7 +113,7 @@ namespace WorkingHero.Helper
             {
                 operation.Execute(gameController.player, contest.variables, new Model(contest.jsonNode));
             }
-            gameController.player.cash -= price;
+            gameController.player.cash -= (int)price;
             // Both callbacks are set before GoBattle so the battle can report either outcome.
             gameController.battleController.victoryCallback = delegate
             {

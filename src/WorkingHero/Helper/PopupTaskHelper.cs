@@ -133,9 +133,9 @@ namespace WorkingHero.Helper
         /// <returns></returns>
         private int GetMoodMultiplier()
         {
-            // mood / 20 is integer division. Mood 0 to 19 gives -30, mood 20 or more gives -26,
-            // and mood -20 gives -45.
-            return Math.Min(gameController.player.mood / 20 * 15, 4) - 30;
+            // The mood bracket (mood / 20, capped at 4) scaled by 15, less 30: mood 0 to 19 gives
+            // -30, mood 45 gives 0, mood 80 or more gives 30.
+            return Math.Min(gameController.player.mood / 20, 4) * 15 - 30;
         }
     }
 }
