@@ -208,7 +208,7 @@ namespace WorkingHero.Start
             gc.messageTitle = Label(gc.message, "Title");
             gc.messageContent = Label(gc.message, "Content");
             gc.nextDayEffects = new UITweener[] { Tween<TweenAlpha>(Obj<UISprite>(ui, "NextDayEffect").gameObject, 0.5f) };
-            gc.resetLocationEffects = new UITweener[] { Tween<TweenAlpha>(Obj<UISprite>(ui, "ResetLocationEffect").gameObject, 0.5f) };
+            gc.resetLocationEffects = new UITweener[] { Tween<TweenAlpha>(Obj<UISprite>(ui, "ResetLocationEffect").gameObject, 1f) };
             gc.disableMask = Cover(Obj<UISprite>(ui, "DisableMask", false).gameObject);
 
             // The incident trigger: a frame that flashes until it is tapped.
@@ -224,8 +224,9 @@ namespace WorkingHero.Start
             GameObject noticeMask = Cover(Obj<UISprite>(ui, "NoticeMask", false).gameObject);
             NoticeHelper notice = Notice = gc.noticeHelper = Obj<NoticeHelper>(ui, "Notice");
             gc.objNoticePanel = notice.noticePanel = notice.gameObject;
-            Tween<TweenPosition>(notice.gameObject, 1f);
-            Tween<TweenAlpha>(notice.gameObject, 1f);
+            // A notice (1.5 x 0.5 s) started while a place changes ends before the 1 s fade-in does.
+            Tween<TweenPosition>(notice.gameObject, 0.5f);
+            Tween<TweenAlpha>(notice.gameObject, 0.5f);
             notice.noticeBackground = Obj<UISprite>(notice.gameObject, "Background");
             notice.noticeText = Label(notice.gameObject, "Text");
             notice.mask = noticeMask.GetComponent<UISprite>();

@@ -297,6 +297,7 @@ namespace WorkingHero.Controller {
             InitGameData();
             InitUIComponents();
             playIntro = true;
+            openingIndex = 1;
             showAd = true;
             adManager.Init();
             if (player.day == 1 && playIntro) {
