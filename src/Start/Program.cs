@@ -29,7 +29,10 @@ namespace WorkingHero.Start
             while (!quit && !Host.QuitRequested && (line = Console.ReadLine()) != null)
                 Console.Write(Run(line));
             if (!quit && !Host.QuitRequested)
+            {
                 Host.SetFocus(false);
+                PlayerPrefs.Save();
+            }
         }
 
         /// <summary>
@@ -128,8 +131,10 @@ namespace WorkingHero.Start
                         Host.Wait(seconds);
                     break;
                 case "quit":
-                    // Closing the window: it loses focus, then the program ends.
+                    // Closing the window: it loses focus, then the program ends and the engine
+                    // writes PlayerPrefs, as it does on quitting.
                     Host.SetFocus(false);
+                    PlayerPrefs.Save();
                     quit = true;
                     break;
                 default:

@@ -1523,7 +1523,11 @@ namespace WorkingHero.Controller {
             PlayerPrefs.DeleteKey("energy");
             PlayerPrefs.DeleteKey("server_time");
             PlayerPrefs.Save();
+            // An archive whose upload failed clears the uploaded flag, so the next Init uploads it.
             StartCoroutine(mainController.Upload(player.jsonNode.ToString(), () => {
+                if (!mainController.uploadSuccess) {
+                    PlayerPrefs.DeleteKey("EndingSaveUploaded");
+                }
                 player = null;
                 mainController.Start();
             }));

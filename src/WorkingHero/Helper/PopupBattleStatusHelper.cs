@@ -130,11 +130,11 @@ namespace WorkingHero.Helper
             labelHealth.text = player.health + "/" + player.healthMax;
             labelMana.text = player.mana + "/" + player.manaMax;
             int attackGap = player.attackCurrent - player.attack;
-            // Defense and shield are stored inverted (lower means better), so both are shown as
-            // 100 minus the value and the gap is taken on that scale; e.g. base 80, current 70
-            // shows "30%(+10)".
-            int defenseGap = (100 - player.defenseCurrent) - (100 - player.defense);
-            int shieldGap = (100 - player.shieldCurrent) - (100 - player.shield);
+            // Only the current defense and shield are inverted (damage taken, lower means
+            // better), so both are shown as 100 minus that and the gap is taken against the base;
+            // e.g. base 20 with extra 10, current 70, shows "30%(+10)".
+            int defenseGap = (100 - player.defenseCurrent) - player.defense;
+            int shieldGap = (100 - player.shieldCurrent) - player.shield;
             int dodgeGap = player.dodgeCurrent - player.dodge;
             int hitrateGap = player.hitrateCurrent - player.hitrate;
             int explodeGap = player.explodeExtra;
