@@ -19,9 +19,6 @@ namespace WorkingHero.Tests
     /// </summary>
     public class JobsBattle : IDisposable
     {
-        internal static GameController Game => Program.Scene.Game;
-        internal static BattleController Battle => Program.Scene.Battle;
-        internal static Player Me => Program.Scene.Game.player;
 
         /// <summary>No handler failed in the game loop while the test played.</summary>
         public void Dispose()
@@ -29,25 +26,10 @@ namespace WorkingHero.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        /// <summary>The line that the console prints for the notice of that id.</summary>
-        internal static string Shown(string id, string value1 = null)
-        {
-            string text = GameController.notices.GetNoticeById(id).text;
-            return "notice: " + (value1 == null ? text : text.Replace("&value1&", value1));
-        }
-
         /// <summary>The printed lines, for matching one line whole.</summary>
         internal static string[] Lines(string printed)
         {
             return printed.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
-        }
-
-        /// <summary>Skips to the coming Friday (day 3, 10, 17 …) and ends it: Saturday at home.</summary>
-        internal static void ToSaturday()
-        {
-            Me.day += (10 - Me.day % 7) % 7;
-            Me.workExistence = 0;
-            Run(Game.objHome.activeSelf ? "click HomeRest" : "click OfficeHea");
         }
 
         /// <summary>From the office: the next office action draws that incident for sure; taps its frame.</summary>

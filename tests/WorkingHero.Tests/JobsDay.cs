@@ -17,16 +17,6 @@ namespace WorkingHero.Tests
     /// </summary>
     public class JobsDay : IDisposable
     {
-        internal static GameController Game => Program.Scene.Game;
-        internal static Player Me => Program.Scene.Game.player;
-        internal static string SaveKey => "save_" + SystemInfo.deviceUniqueIdentifier;
-
-        /// <summary>The line that the console prints for the notice of that id.</summary>
-        internal static string Shown(string id, string value1 = null)
-        {
-            string text = GameController.notices.GetNoticeById(id).text;
-            return "notice: " + (value1 == null ? text : text.Replace("&value1&", value1));
-        }
 
         /// <summary>No handler failed in the game loop while the test played.</summary>
         public void Dispose()
@@ -41,14 +31,6 @@ namespace WorkingHero.Tests
             Host.Reset();
             PlayerPrefs.FilePath = PlayerPrefs.FilePath;
             return Program.Boot(ServerUrl + "/save");
-        }
-
-        /// <summary>From day 1 at the office to Saturday, day 4, at home.</summary>
-        internal static void ToSaturday()
-        {
-            Me.day = 3;
-            Me.workExistence = 0;
-            Run("click OfficeHea");
         }
 
         [Fact]

@@ -6,6 +6,8 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
+using WorkingHero.Controller;
+using WorkingHero.Data;
 using WorkingHero.Start;
 
 namespace WorkingHero.Tests
@@ -58,6 +60,26 @@ namespace WorkingHero.Tests
             while (Program.FindButton("ChangeOpeningSlide") != null)
                 shown += Run("click ChangeOpeningSlide");
             return shown;
+        }
+
+        internal static GameController Game => Program.Scene.Game;
+        internal static BattleController Battle => Program.Scene.Battle;
+        internal static Player Me => Program.Scene.Game.player;
+        internal static string SaveKey => "save_" + SystemInfo.deviceUniqueIdentifier;
+
+        /// <summary>The line that the console prints for the notice of that id.</summary>
+        internal static string Shown(string id, string value1 = null)
+        {
+            string text = GameController.notices.GetNoticeById(id).text;
+            return "notice: " + (value1 == null ? text : text.Replace("&value1&", value1));
+        }
+
+        /// <summary>Skips to the coming Friday (day 3, 10, 17 …) and ends it: Saturday at home.</summary>
+        internal static void ToSaturday()
+        {
+            Me.day += (10 - Me.day % 7) % 7;
+            Me.workExistence = 0;
+            Run(Game.objHome.activeSelf ? "click HomeRest" : "click OfficeHea");
         }
 
         public static string Run(string command)
