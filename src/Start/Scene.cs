@@ -205,8 +205,6 @@ namespace WorkingHero.Start
             gc.objItemButton = Button(corner, "OpenItem", gc);
 
             gc.message = Obj(ui, "Message", false);
-            gc.messageTitle = Label(gc.message, "Title");
-            gc.messageContent = Label(gc.message, "Content");
             gc.nextDayEffects = new UITweener[] { Tween<TweenAlpha>(Obj<UISprite>(ui, "NextDayEffect").gameObject, 0.5f) };
             gc.resetLocationEffects = new UITweener[] { Tween<TweenAlpha>(Obj<UISprite>(ui, "ResetLocationEffect").gameObject, 1f) };
             gc.disableMask = Cover(Obj<UISprite>(ui, "DisableMask", false).gameObject);
@@ -223,7 +221,7 @@ namespace WorkingHero.Start
             // The notice, over a mask that takes the taps while it plays.
             GameObject noticeMask = Cover(Obj<UISprite>(ui, "NoticeMask", false).gameObject);
             NoticeHelper notice = Notice = gc.noticeHelper = Obj<NoticeHelper>(ui, "Notice");
-            gc.objNoticePanel = notice.noticePanel = notice.gameObject;
+            notice.noticePanel = notice.gameObject;
             // A notice (1.5 x 0.5 s) started while a place changes ends before the 1 s fade-in does.
             Tween<TweenPosition>(notice.gameObject, 0.5f);
             Tween<TweenAlpha>(notice.gameObject, 0.5f);
@@ -282,10 +280,9 @@ namespace WorkingHero.Start
             bc.roundLabel = Label(battle, "Round");
             bc.lblLocation = Label(battle, "Opponent");
             bc.lblTitle = Label(battle, "OpponentTitle");
+            Button(battle, "OpenInstruction", gc);
             bc.selfHealthLabel = Bound(gc, battle, "Health", "health");
             bc.selfManaLabel = Bound(gc, battle, "Mana", "mana");
-            bc.selfHealthBar = Obj<UIProgressBar>(battle, "HealthBar");
-            bc.selfManaBar = Obj<UIProgressBar>(battle, "ManaBar");
             bc.opponentCharacter = Obj<UISprite>(battle, "OpponentCharacter");
             bc.opponentHealthBar = Obj<UIProgressBar>(battle, "OpponentHealthBar");
             bc.opponentHealthBarSprite = bc.opponentHealthBar.gameObject.AddComponent<UISprite>();

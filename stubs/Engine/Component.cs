@@ -49,11 +49,6 @@ namespace UnityEngine
         {
             return gameObject_.GetComponentsInChildren<T>();
         }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
-        {
-            return gameObject_.GetComponentsInChildren<T>(includeInactive);
-        }
     }
 
     /// <summary>A component that can be switched off. Only enabled behaviours get Start and Update.</summary>
@@ -64,7 +59,7 @@ namespace UnityEngine
         public bool enabled
         {
             get { return enabled_; }
-            set { Host.SetEnabled(this, value); }
+            set { enabled_ = value; }
         }
     }
 
@@ -85,16 +80,11 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>Setting the parent keeps the world position, as SetParent(parent) does.</summary>
+        /// <summary>Setting the parent keeps the world position, as SetParent(parent, true) does.</summary>
         public Transform parent
         {
             get { return parent_; }
             set { SetParent(value, true); }
-        }
-
-        public void SetParent(Transform parent)
-        {
-            SetParent(parent, true);
         }
 
         public void SetParent(Transform parent, bool worldPositionStays)

@@ -16,10 +16,6 @@ namespace UnityEngine
 
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -94,18 +90,13 @@ namespace UnityEngine
         /// <summary>This object's first, then its children's depth first; active objects only.</summary>
         public T[] GetComponentsInChildren<T>()
         {
-            return GetComponentsInChildren<T>(false);
-        }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
-        {
             List<T> found = new List<T>();
-            if (includeInactive || activeInHierarchy)
-                Collect(this, includeInactive, found);
+            if (activeInHierarchy)
+                Collect(this, found);
             return found.ToArray();
         }
 
-        private static void Collect<T>(GameObject go, bool includeInactive, List<T> found)
+        private static void Collect<T>(GameObject go, List<T> found)
         {
             foreach (Component c in go.components)
             {
@@ -114,8 +105,8 @@ namespace UnityEngine
             }
             foreach (Transform child in go.transform_.children)
             {
-                if (includeInactive || child.gameObject_.activeSelf_)
-                    Collect(child.gameObject_, includeInactive, found);
+                if (child.gameObject_.activeSelf_)
+                    Collect(child.gameObject_, found);
             }
         }
 
@@ -124,16 +115,7 @@ namespace UnityEngine
             return (T)AddComponent(typeof(T));
         }
 
-        /// <summary>On an active object a behaviour gets Awake and (if enabled) OnEnable at once.</summary>
         public Component AddComponent(Type componentType)
-        {
-            Component c = AddComponentQuietly(componentType);
-            if (c is MonoBehaviour b && activeInHierarchy)
-                Host.SendEnabled(b);
-            return c;
-        }
-
-        internal Component AddComponentQuietly(Type componentType)
         {
             if (componentType == null || !typeof(Component).IsAssignableFrom(componentType) || componentType == typeof(Transform))
                 throw new ArgumentException("AddComponent needs a component type other than Transform: " + componentType);

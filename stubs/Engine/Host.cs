@@ -60,7 +60,6 @@ namespace UnityEngine
         {
             frame++;
             now += dt;
-            Time.time = (float)now;
             Time.deltaTime = dt;
             Input.BeginFrame();
 
@@ -167,7 +166,6 @@ namespace UnityEngine
             Exceptions.Clear();
             now = 0;
             frame = 0;
-            Time.time = 0f;
             Time.deltaTime = 0f;
             Input.Clear();
             QuitRequested = false;
@@ -200,8 +198,7 @@ namespace UnityEngine
             return roots.IndexOf(go);
         }
 
-        /// <summary>Moves a transform under parent (null: a root) at the end, with the activation
-        /// messages when its activeInHierarchy changes.</summary>
+        /// <summary>Moves a transform under parent (null: a root) at the end.</summary>
         internal static void Attach(Transform t, Transform parent)
         {
             if (t.parent_ == parent)
@@ -213,10 +210,7 @@ namespace UnityEngine
             }
             GameObject go = t.gameObject;
             bool wasActive = go.activeInHierarchy;
-            if (t.parent_ != null)
-                t.parent_.children.Remove(t);
-            else
-                roots.Remove(go);
+            Detach(t);
             t.parent_ = parent;
             if (parent != null)
                 parent.children.Add(t);
@@ -236,43 +230,15 @@ namespace UnityEngine
                 ActivationChanged(go);
         }
 
-        internal static void SetEnabled(Behaviour b, bool value)
-        {
-            if (b.enabled_ == value)
-                return;
-            b.enabled_ = value;
-            if (value && b is MonoBehaviour mb && !mb.destroyed && mb.gameObject.activeInHierarchy)
-                SendMessage(mb, "OnEnable");
-        }
-
-        /// <summary>After a copy: Awake and OnEnable for the behaviours of its active part.</summary>
-        internal static void SendActivated(GameObject go)
-        {
-            if (go.activeInHierarchy)
-                ActivationChanged(go);
-        }
-
         /// <summary>go's activeInHierarchy flipped, and with it that of its active-self subtree.</summary>
         private static void ActivationChanged(GameObject go)
         {
+            if (go.activeInHierarchy)
+                return;
             List<GameObject> flipped = new List<GameObject>();
             CollectActiveSelf(go, flipped);
-            if (go.activeInHierarchy)
-            {
-                foreach (GameObject g in flipped)
-                {
-                    foreach (Component c in g.components.ToArray())
-                    {
-                        if (c is MonoBehaviour b && !b.destroyed && g.activeInHierarchy)
-                            SendEnabled(b);
-                    }
-                }
-            }
-            else
-            {
-                HashSet<GameObject> set = new HashSet<GameObject>(flipped);
-                StopCoroutines(c => set.Contains(c.owner.gameObject));
-            }
+            HashSet<GameObject> set = new HashSet<GameObject>(flipped);
+            StopCoroutines(c => set.Contains(c.owner.gameObject));
         }
 
         private static void CollectActiveSelf(GameObject go, List<GameObject> into)
@@ -285,18 +251,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Awake the first time, then OnEnable if enabled.</summary>
-        internal static void SendEnabled(MonoBehaviour b)
-        {
-            if (!b.hostAwoken)
-            {
-                b.hostAwoken = true;
-                SendMessage(b, "Awake");
-            }
-            if (b.enabled_ && !b.destroyed && b.gameObject.activeInHierarchy)
-                SendMessage(b, "OnEnable");
-        }
-
         internal static void Register(MonoBehaviour b)
         {
             behaviours.Add(b);
@@ -305,12 +259,17 @@ namespace UnityEngine
         internal static void DestroyGameObject(GameObject go)
         {
             Transform t = go.transform;
+            Detach(t);
+            t.parent_ = null;
+            MarkDestroyed(go);
+        }
+
+        private static void Detach(Transform t)
+        {
             if (t.parent_ != null)
                 t.parent_.children.Remove(t);
             else
-                roots.Remove(go);
-            t.parent_ = null;
-            MarkDestroyed(go);
+                roots.Remove(t.gameObject_);
         }
 
         private static void MarkDestroyed(GameObject go)
@@ -320,17 +279,6 @@ namespace UnityEngine
                 Forget(c);
             foreach (Transform child in go.transform.children)
                 MarkDestroyed(child.gameObject_);
-        }
-
-        internal static void DestroyComponent(Component c)
-        {
-            if (c is Transform)
-            {
-                Debug.LogError("A Transform cannot be destroyed; destroy its GameObject.");
-                return;
-            }
-            c.gameObject.components.Remove(c);
-            Forget(c);
         }
 
         private static void Forget(Component c)
@@ -355,11 +303,6 @@ namespace UnityEngine
         {
             MethodInfo m = FindMethod(b.GetType(), name);
             return m == null ? null : CallMethod(b, m, null);
-        }
-
-        private static void SendMessage(MonoBehaviour b, string name)
-        {
-            Call(b, name);
         }
 
         private static object CallMethod(MonoBehaviour b, MethodInfo m, object[] args)
@@ -477,6 +420,11 @@ namespace UnityEngine
         {
             c.done = true;
             coroutines.Remove(c);
+            ResumeWaiters(c);
+        }
+
+        private static void ResumeWaiters(Coroutine c)
+        {
             foreach (Coroutine waiter in c.waiters.ToArray())
             {
                 if (!waiter.done && waiter.waitingOn == c)
@@ -497,16 +445,7 @@ namespace UnityEngine
                 coroutines.Remove(c);
             }
             foreach (Coroutine c in stopped)
-            {
-                foreach (Coroutine waiter in c.waiters.ToArray())
-                {
-                    if (!waiter.done && waiter.waitingOn == c)
-                    {
-                        waiter.waitingOn = null;
-                        Advance(waiter);
-                    }
-                }
-            }
+                ResumeWaiters(c);
         }
     }
 }

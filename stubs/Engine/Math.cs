@@ -8,17 +8,6 @@ namespace UnityEngine
     {
         public float x;
         public float y;
-
-        public Vector2(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
-        }
     }
 
     public struct Vector3
@@ -127,11 +116,6 @@ namespace UnityEngine
                 a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
                 a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
         }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
-        }
     }
 
     public struct Color
@@ -177,11 +161,6 @@ namespace UnityEngine
         {
             get { return new Color(1f, 0.92156863f, 0.015686275f, 1f); }
         }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
-        }
     }
 
     public static class Mathf
@@ -219,12 +198,6 @@ namespace UnityEngine
         public static int Range(int min, int max)
         {
             return max <= min ? min : generator.Next(min, max);
-        }
-
-        /// <summary>min to max, both included.</summary>
-        public static float Range(float min, float max)
-        {
-            return min + (max - min) * value;
         }
 
         /// <summary>0 to 1, both included.</summary>

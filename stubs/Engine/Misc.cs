@@ -5,16 +5,14 @@ using System.IO;
 
 namespace UnityEngine
 {
-    /// <summary>Game time, advanced by Host.Step.</summary>
+    /// <summary>The frame's game time, set by Host.Step.</summary>
     public static class Time
     {
-        public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
     }
 
     public enum KeyCode
     {
-        None = 0,
         Escape = 27
     }
 
@@ -121,24 +119,19 @@ namespace UnityEngine
     public static class Resources
     {
         /// <summary>
-        /// A TextAsset from Resources/&lt;path&gt; (.json, .txt, .bytes or as given) beside the
-        /// program; null when there is none.
+        /// A TextAsset from Resources/&lt;path&gt;.json beside the program; null when there is
+        /// none.
         /// </summary>
         public static T Load<T>(string path) where T : Object
         {
             if (typeof(T) != typeof(TextAsset) && typeof(T) != typeof(Object))
                 return null;
-            string basePath = Path.Combine(AppContext.BaseDirectory, "Resources", path);
-            foreach (string file in new[] { basePath + ".json", basePath + ".txt", basePath + ".bytes", basePath })
-            {
-                if (File.Exists(file))
-                {
-                    TextAsset asset = new TextAsset(File.ReadAllText(file));
-                    asset.name = Path.GetFileNameWithoutExtension(file);
-                    return (T)(Object)asset;
-                }
-            }
-            return null;
+            string file = Path.Combine(AppContext.BaseDirectory, "Resources", path) + ".json";
+            if (!File.Exists(file))
+                return null;
+            TextAsset asset = new TextAsset(File.ReadAllText(file));
+            asset.name = Path.GetFileNameWithoutExtension(file);
+            return (T)(Object)asset;
         }
     }
 
@@ -153,29 +146,17 @@ namespace UnityEngine
     {
         public float volume = 1f;
         public AudioClip clip;
-        private bool playing;
-
-        public bool isPlaying
-        {
-            get { return playing; }
-        }
 
         public void Play()
         {
-            playing = clip != null;
         }
 
         public void Stop()
         {
-            playing = false;
         }
     }
 
-    public class Collider : Behaviour
-    {
-    }
-
-    public class BoxCollider : Collider
+    public class BoxCollider : Behaviour
     {
     }
 

@@ -5,12 +5,11 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>
-    /// A script. Its message methods (Awake, OnEnable, Start, Update, OnApplicationFocus) are found
+    /// A script. Its message methods (Start, Update, OnApplicationFocus) are found
     /// by name, of any visibility, and called by Host.
     /// </summary>
     public class MonoBehaviour : Behaviour
     {
-        internal bool hostAwoken;
         internal bool hostStarted;
 
         /// <summary>

@@ -69,8 +69,6 @@ namespace UnityEngine
                 return;
             if (obj is GameObject go)
                 Host.DestroyGameObject(go);
-            else if (obj is Component c)
-                Host.DestroyComponent(c);
             else
                 obj.destroyed = true;
         }
@@ -96,7 +94,6 @@ namespace UnityEngine
                 if (pair.Key is Component from && !(from is Transform))
                     CopyFields(from, pair.Value, from.GetType(), map);
             }
-            Host.SendActivated(copy);
             return (T)map[original];
         }
 
@@ -116,7 +113,7 @@ namespace UnityEngine
             {
                 if (c is Transform)
                     continue;
-                Component added = copy.AddComponentQuietly(c.GetType());
+                Component added = copy.AddComponent(c.GetType());
                 if (c is Behaviour b)
                     ((Behaviour)added).enabled_ = b.enabled_;
                 map[c] = added;

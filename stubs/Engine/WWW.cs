@@ -77,10 +77,5 @@ namespace UnityEngine
         {
             fields.Add(new KeyValuePair<string, string>(fieldName, value));
         }
-
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString());
-        }
     }
 }

@@ -116,7 +116,7 @@ namespace WorkingHero.Tests
             Assert.Contains("  labelDefense: " + Me.defense + "%", mine);
             Assert.Contains("  labelStrikeTitle: 正義鐵拳", mine);
             Assert.Contains("  labelSpellTitle: 養氣訣", mine);
-            Assert.Contains("  st02: 掃堂腿 | 造成攻擊力 1.2 倍傷害，其後兩回合每回合再造成 5 點傷害 | 1 | 15", mine);
+            Assert.Contains("  st02: 掃堂腿 | 造成攻擊力 1.25 倍傷害，其後兩回合每回合再造成 5 點傷害 | 1 | 15", mine);
             Assert.Contains("  st03: 連環掌 | 必定命中，造成攻擊力 1 倍傷害 | 1 | 20", mine);
 
             // The opponent's sheet: 護體罡氣 adds 5 defense, shown beside it.
@@ -129,7 +129,7 @@ namespace WorkingHero.Tests
             Assert.Contains("  labelDefense: " + (npc.defense + 5) + "%(+5)", theirs);
             Assert.Contains("  labelShield: " + npc.shield + "%", theirs);
             Assert.Contains("  labelSpellTitle: 護體罡氣", theirs);
-            Assert.Contains("  st04: 醉拳 | 造成攻擊力 0.8 倍傷害，本回合攻擊 +5（上限 30） | 1 | 15", theirs);
+            Assert.Contains("  st04: 醉拳 | 造成攻擊力 0.75 倍傷害，本回合攻擊 +5（上限 30） | 1 | 15", theirs);
             Run("click ClosePopup");
             Assert.Contains("opponent health 100%", Run("look"));
         }

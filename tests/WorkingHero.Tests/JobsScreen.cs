@@ -71,6 +71,13 @@ namespace WorkingHero.Tests
             ToSaturday();
             Run("click OpenInstruction");
             Assert.Contains("instruction: teaching02", Run("look"));
+            Run("click OpenInstruction");
+            Game.GoBattle("11010");
+            Host.RunUntilIdle();
+            Run("click OpenInstruction");
+            Assert.Contains("instruction: teaching04", Run("look"));
+            Run("click OpenInstruction");
+            Assert.DoesNotContain("instruction:", Run("look"));
         }
 
         [Fact]

@@ -156,7 +156,7 @@ namespace WorkingHero.Tests
             Assert.Contains("  fd01: 拳腳功夫 | 提升攻擊力 | LV. 1/5/20", rows);
             Assert.Contains("  fd07: 招式心得 | 增加招式欄位 | LV. 2/3", rows);
             Assert.Contains("  sp01: 養氣訣 | 每回合攻擊 +3；受傷時每回合回復 5% 血氣 | LV. 1", rows);
-            Assert.Contains("  st04: 醉拳 | 造成攻擊力 0.8 倍傷害，本回合攻擊 +5（上限 30） | LV. 1 | 拳法 | 15", rows);
+            Assert.Contains("  st04: 醉拳 | 造成攻擊力 0.75 倍傷害，本回合攻擊 +5（上限 30） | LV. 1 | 拳法 | 15", rows);
             Assert.DoesNotContain(rows, r => r.Contains("sp03") || r.Contains("st05"));
 
             Run("click fd01/Button");
@@ -189,7 +189,7 @@ namespace WorkingHero.Tests
             Assert.Contains("  labelSalary: " + Me.dailySalary * 30, sheet);
             Assert.Contains("  labelStrikeTitle: 正義鐵拳", sheet);
             Assert.Contains("  labelSpellTitle: 養氣訣", sheet);
-            Assert.Contains("  st02: 掃堂腿 | 造成攻擊力 1.2 倍傷害，其後兩回合每回合再造成 5 點傷害 | 1 | 15", sheet);
+            Assert.Contains("  st02: 掃堂腿 | 造成攻擊力 1.25 倍傷害，其後兩回合每回合再造成 5 點傷害 | 1 | 15", sheet);
 
             // The strike comes from the styles not in use.
             Run("click OnStrikeSelectionButtonClick");

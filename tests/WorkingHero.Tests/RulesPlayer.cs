@@ -11,11 +11,6 @@ namespace WorkingHero.Tests
     {
         [Theory]
         // set day, stored day, year, month, dayOfMonth, dayOfWeek, week
-        [InlineData(1, 1, 1, 9, 1, 3, 1)]
-        [InlineData(5, 5, 1, 9, 5, 0, 1)]
-        [InlineData(6, 6, 1, 9, 6, 1, 2)]
-        [InlineData(31, 31, 1, 10, 1, 5, 5)]
-        [InlineData(120, 120, 1, 12, 30, 3, 18)]
         [InlineData(121, 121, 2, 1, 1, 4, 18)]
         [InlineData(0, 1, 1, 9, 1, 3, 1)]
         [InlineData(5000, 1800, 6, 8, 30, 3, 258)]

@@ -36,10 +36,6 @@ public class EventDelegate
     private Callback callback;
     private MethodInfo method;
 
-    public EventDelegate()
-    {
-    }
-
     public EventDelegate(Callback call)
     {
         callback = call;

@@ -2,11 +2,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>A bar keeps its value in 0..1; a change runs onChange with current set to the bar.</summary>
+/// <summary>A bar keeps its value in 0..1; a change runs onChange.</summary>
 public class UIProgressBar : MonoBehaviour
 {
-    public static UIProgressBar current;
-
     public List<EventDelegate> onChange = new List<EventDelegate>();
 
     private float value_ = 1f;
@@ -20,10 +18,7 @@ public class UIProgressBar : MonoBehaviour
             if (v == value_)
                 return;
             value_ = v;
-            UIProgressBar before = current;
-            current = this;
             EventDelegate.Execute(onChange);
-            current = before;
         }
     }
 }

@@ -28,11 +28,6 @@ public class UISpriteAnimation : MonoBehaviour
         }
     }
 
-    public bool isPlaying
-    {
-        get { return enabled && playing; }
-    }
-
     public void Play()
     {
         playing = true;

@@ -40,11 +40,6 @@ public abstract class UITweener : MonoBehaviour
         }
     }
 
-    public float tweenFactor
-    {
-        get { return factor; }
-    }
-
     public void PlayForward()
     {
         Play(true);
