@@ -5,8 +5,8 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>
-    /// A script. Its message methods (Start, Update, OnApplicationFocus) are found
-    /// by name, of any visibility, and called by Host.
+    /// A script. Its message methods (Start, Update, OnApplicationFocus) are found by name, of any
+    /// visibility, and called by Host.
     /// </summary>
     public class MonoBehaviour : Behaviour
     {
