@@ -53,7 +53,7 @@ public class BarEffectHelper : WorkingHero.Helper.Helper
 			LabelText.color = new Color (0, 1, 0);
 			break;
 		case States.decreased:
-			targetValue = -(float)targetValue;
+			targetValue = -(float)Mathf.Abs (targetValue);
 			barText.color = new Color (1, 0, 0);
 			LabelText.color = new Color (1, 0, 0);
 			break;

@@ -293,7 +293,7 @@ public class BattleAttackEffectHelper : WorkingHero.Helper.Helper
 			Camera.main.transform.position = new Vector3 (x, y, originalCamPos.z);
 			yield return null;
 		}
-		// When the shake ends, the camera snaps to local zero.
-		Camera.main.transform.localPosition = Vector3.zero;
+		// When the shake ends, the camera goes back to where it was.
+		Camera.main.transform.position = originalCamPos;
 	}
 }

@@ -479,7 +479,7 @@ public class BattleController : MonoBehaviour {
 			// The cell is only recorded after the strike and style checks, because those checks
 			// add the clicked cell to a copy of the pattern themselves.
 			attacker.cellPattern.Add(cell.cellIndex);
-			attacker.lastCellAction = (int)cell.state;
+			attacker.lastCellAction = (int)cellState;
 
 			// The side is flipped before RunTurnEnd, so PrepareNextTurn and the turn count already
 			// refer to the next mover.
@@ -580,10 +580,10 @@ public class BattleController : MonoBehaviour {
 		if (isBattleEnd) {
 			return;
 		}
-		// A quit or a draw at zero health counts as defeat, because victory depends only on the
-		// opponent's health.
+		// A quit or a draw at zero health counts as defeat: victory needs the opponent at zero
+		// and the player above it.
 		if (self.health <= 0 || this.isQuitBattle || opponent.health <= 0) {
-			bool isVictory = opponent.health <= 0;
+			bool isVictory = opponent.health <= 0 && self.health > 0;
 			GameObject objResult = this.objBattleEnd.transform.FindChild(isVictory ? "Victory" : "Defeated").gameObject;
 			this.objBattleEnd.transform.FindChild(isVictory ? "Defeated" : "Victory").gameObject.SetActive(false);
 			objResult.SetActive(true);

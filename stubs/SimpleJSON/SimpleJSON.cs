@@ -140,8 +140,7 @@ namespace SimpleJSON
     /// One node: an object, an array, a value, or a missing child (what a lookup gives for a child
     /// that is not there). A missing child never throws, reads as "", equals "" and null, and once
     /// something is written into it becomes an object (or an array) attached to its parent. A value
-    /// written into by key becomes an object too, so Model.Set can walk on through the placeholder
-    /// values it adds for the levels it creates.
+    /// takes no items: what is written into it is dropped.
     /// </summary>
     public class JSONNode
     {
@@ -239,7 +238,11 @@ namespace SimpleJSON
         /// </summary>
         private void Put(string key, JSONNode item)
         {
-            if (kind == Kind.Missing || kind == Kind.Value)
+            if (kind == Kind.Value)
+            {
+                return;
+            }
+            if (kind == Kind.Missing)
             {
                 kind = key == null ? Kind.Array : Kind.Object;
                 text = null;

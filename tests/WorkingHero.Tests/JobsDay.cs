@@ -210,8 +210,17 @@ namespace WorkingHero.Tests
         public void OfficeIncidentOpensFromItsFrameAndItsOptionActsAfterTheResult()
         {
             NewGame();
+            // A roll that hits with every incident closed goes on with the day.
             NextIncident("inc03");
+            Me.Set("incidents.inc03.closed", 1);
             Run("click OfficeSocial");
+            Assert.Equal(2, Me.day);
+
+            // The practice popup closes for the incident's own.
+            Me.Set("incidents.inc03.closed", 0);
+            Me.workExistence = 100;
+            Run("click OpenPractice");
+            Run("click OfficePractice");
             Assert.Contains("incident!", Run("look"));
             Run("click OnClick");
             string popup = Run("look");
@@ -221,7 +230,7 @@ namespace WorkingHero.Tests
             Run("click 0/Button");
             Assert.Contains("Description: 明天你要留在家中休息。", Run("look"));
             Assert.Contains(Shown("forceHome"), Run("click OnResultConfirmed"));
-            Assert.Contains("place: 家中   day: 第 1 年 9 月 2 日 (四)", Run("look"));
+            Assert.Contains("place: 家中   day: 第 1 年 9 月 3 日 (五)", Run("look"));
             Assert.Equal(1, Me.Get("incidents.inc03.count"));
         }
 

@@ -3,6 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Reflection;
 using SimpleJSON;
 using UnityEngine;
@@ -29,11 +32,11 @@ namespace WorkingHero.Tests
         }
 
         /// <summary>Runs the commands with the network gone: nothing listens where the proxy points.</summary>
-        static string Offline(Func<string> play)
+        static string Offline(Func<string> play, string proxyTo = "http://127.0.0.1:1")
         {
             var proxy = (WebProxy)HttpClient.DefaultProxy;
             Uri server = proxy.Address;
-            proxy.Address = new Uri("http://127.0.0.1:1");
+            proxy.Address = new Uri(proxyTo);
             try
             {
                 return play();
@@ -41,6 +44,37 @@ namespace WorkingHero.Tests
             finally
             {
                 proxy.Address = server;
+            }
+        }
+
+        /// <summary>Runs the commands with every request answered by a page that is not XML.</summary>
+        static string ErrorPages(Func<string> play)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (TcpClient client = listener.AcceptTcpClient())
+                        using (NetworkStream stream = client.GetStream())
+                        {
+                            stream.Read(new byte[8192]);
+                            stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 12\r\nConnection: close\r\n\r\nService busy"));
+                        }
+                }
+                catch (SocketException)
+                {
+                }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                return Offline(play, "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            }
+            finally
+            {
+                listener.Stop();
             }
         }
 
@@ -140,6 +174,12 @@ namespace WorkingHero.Tests
             string shown = Offline(EndDayBeforeAdDay);
             Assert.Contains(Shown("noNetwork"), shown);
             Assert.DoesNotContain("ad:", shown);
+            Assert.Contains(Shown("noNetwork"), ErrorPages(EndDayBeforeAdDay));
+
+            // An ad day forced home shows its ad on the next day.
+            Me.daysForceHome = 1;
+            Assert.DoesNotContain("ad:", EndDayBeforeAdDay());
+            Assert.Contains("ad: video", Run("click HomeRest"));
         }
 
         /// <summary>A new game whose first day ends in ending02 (mood 0).</summary>

@@ -198,6 +198,10 @@ namespace WorkingHero.Tests
             Assert.DoesNotContain("st02", choices);
             Run("click st04/Button");
             Run("click OnConfirmButtonClick");
+            // A pick closed without confirming is dropped.
+            Run("click OnStrikeSelectionButtonClick");
+            Run("click st01/Button");
+            Run("click OnSelectionOverlayClose");
             Run("click OnSpellSelectionButtonClick");
             Run("click sp02/Button");
             Run("click OnConfirmButtonClick");
@@ -219,6 +223,17 @@ namespace WorkingHero.Tests
             Assert.Contains("  st01: 正義鐵拳 | 造成攻擊力 2 倍傷害 | 1 | 30", sheet);
             Assert.DoesNotContain(sheet, l => l.Contains("st02"));
 
+            // A save with no strike and no spell flagged takes the ones picked.
+            Run("click ClosePopup");
+            Me.Set("styles.st04.strike", "false");
+            Me.Set("spells.sp02.selected", "false");
+            Run("click OpenStatus");
+            Run("click OnStrikeSelectionButtonClick");
+            Run("click st04/Button");
+            Run("click OnConfirmButtonClick");
+            Run("click OnSpellSelectionButtonClick");
+            Run("click sp02/Button");
+            Run("click OnConfirmButtonClick");
             Run("click ClosePopup");
             OpenIncident("inc02");
             Run("click 0/Button");

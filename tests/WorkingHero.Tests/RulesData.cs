@@ -32,12 +32,14 @@ namespace WorkingHero.Tests
         [Fact]
         public void SetCreatesMissingLevelsAndKeepsTheRest()
         {
-            var m = new Model(J("{'a':{'b':'7'}}"));
+            var m = new Model(J("{'a':{'b':'7'},'e':''}"));
 
             m.Set("incidents.x.count", 1);
             m.Set("a.c", "9");
+            m.Set("e.f", "2");
 
             Assert.Equal("1", m.Get<string>("incidents.x.count"));
+            Assert.Equal(2, m.Get("e.f"));
             Assert.Equal(7, m.Get("a.b"));
             Assert.Equal(9, m.Get("a.c"));
         }
@@ -164,7 +166,7 @@ namespace WorkingHero.Tests
         [InlineData("{'target':'foe','type':'minus','propertyKey':'hp','limitType':'lower','limitPropertyKey':'floor'}", 90, 5)]
         // In the variable limits limitPropertyKey is an index into variables.
         [InlineData("{'target':'self','type':'add','propertyKey':'hp','limitType':'upperVariable','limitPropertyKey':'1'}", 50, 20)]
-        [InlineData("{'target':'self','type':'set','propertyKey':'hp','variableIndex':'2','limitType':'lowerVarialbe','limitPropertyKey':'0'}", 30, 20)]
+        [InlineData("{'target':'self','type':'set','propertyKey':'hp','variableIndex':'2','limitType':'lowerVariable','limitPropertyKey':'0'}", 30, 20)]
         // In the constant limits it is the number itself.
         [InlineData("{'target':'self','type':'multiply','propertyKey':'hp','variableIndex':'2','limitType':'upperConstant','limitPropertyKey':'500'}", 500, 20)]
         [InlineData("{'type':'minus','propertyKey':'hp','limitType':'lowerConstant','limitPropertyKey':'-3'}", 90, -3)]

@@ -395,13 +395,16 @@ namespace WorkingHero.Controller {
             }
             StartCoroutine(OpenStartDayEffect());
             SetDayLabel();
+            // An ad due on a forced day moves to the next day, as forced days skip the ad check.
+            if (player.day == playAdDay && (player.daysForceHome > 0 || player.daysForceWork > 0)) {
+                playAdDay++;
+            }
             // The post-decrement happens even when the test fails, so these counters drop below
             // zero after use. A value of zero or less still means no forced day.
             if (player.daysForceHome-- > 0) {
                 StartDayLocation("home");
                 noticeHelper.StartNotice(notices.GetNoticeById("forceHome"));
-                // Forced days return before the ad check, so an ad due on a forced day is skipped
-                // and playAdDay is not advanced.
+                // Forced days return before the ad check; an ad due on one was moved on above.
                 return;
             } else if (player.daysForceWork-- > 0) {
                 StartDayLocation("office");
@@ -692,6 +695,11 @@ namespace WorkingHero.Controller {
                         break;
                     }
                 }
+                // With no incident that can fire, the action goes on at once.
+                if (selectedIncident == null) {
+                    action();
+                    return;
+                }
                 player.Set("incidents." + selectedIncident.id + ".id", selectedIncident.id);
                 player.Set("incidents." + selectedIncident.id + ".pool", selectedIncident.pool);
                 player.Set("incidents." + selectedIncident.id + ".count", player.Get("incidents." + selectedIncident.id + ".count") + 1);
@@ -753,6 +761,9 @@ namespace WorkingHero.Controller {
                 player.daysLazy++;
                 player.experience += player.mind * 10 * (player.workPracticeExtra + 100) / 100;
                 player.lastAction = (int)OfficePanelHelper.OfficeControl.Practice;
+                // As the other popups' actions do, the practice popup closes, so an incident can
+                // open its own.
+                ClosePopup();
                 noticeHelper.StartNotice(notices.GetNoticeById("officePractice"), () => {
                     OfficeAction(EndDay);
                 });

@@ -118,7 +118,7 @@ namespace WorkingHero.Data
                         // not a property name.
                         parsedVariable = Math.Min(variables[Convert.ToInt16(this.limitPropertyKey)].AsFloat(self, variables, model, opponent), parsedVariable);
                         break;
-                    case "lowerVarialbe":
+                    case "lowerVariable":
                         parsedVariable = Math.Max(variables[Convert.ToInt16(this.limitPropertyKey)].AsFloat(self, variables, model, opponent), parsedVariable);
                         break;
                     // In the constant cases, limitPropertyKey holds the number itself.

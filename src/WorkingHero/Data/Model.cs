@@ -166,11 +166,11 @@ namespace WorkingHero.Data
                 }
                 else
                 {
-                    // An absent child compares equal to an empty string; a placeholder is added so
-                    // the walk can go on.
+                    // An absent child compares equal to an empty string; an empty object is put in
+                    // its place so the walk can go on.
                     if (selectedNode[index] == string.Empty)
                     {
-                        selectedNode.Add(index, new JSONData(string.Empty));
+                        selectedNode.Add(index, new JSONClass());
                     }
 
                     selectedNode = selectedNode[index];

@@ -707,13 +707,13 @@ namespace WorkingHero.Data
         public int mana { // mp current
             get { return Math.Max(Math.Min(this.Get("mana"), manaMax), 0); }
             set {
-                // The clamped value is stored before the bar delta is computed, and the delta is
-                // mana - tmp. That is the new value minus itself, unlike the health setter, which
-                // takes the old value first.
+                // As in the health setter, the old value is taken first, so the bar is told the
+                // change.
+                int original = this.mana;
                 int tmp = Math.Max(Math.Min(value, manaMax), 0);
                 this.Set("mana", tmp);
                 if(gameController != null) {
-                    gameController.UpdateManaBar(mana - tmp);
+                    gameController.UpdateManaBar(mana - original);
                 }
             }
         }
@@ -846,10 +846,11 @@ namespace WorkingHero.Data
             return this.Get<bool>("styles." + style.id + ".strike");
         }
         public void SetStyleStrike(Style style) {
-            // The old strike flag is cleared through this.strike, so a strike must already be set,
-            // normally by ResetSelectedStyles. The flags are written as the strings "true" and
-            // "false".
-            this.Set("styles." + this.strike.id + ".strike", "false");
+            // The old strike flag, when there is one (set by ResetSelectedStyles), is cleared
+            // through this.strike. The flags are written as the strings "true" and "false".
+            if (this.strike != null) {
+                this.Set("styles." + this.strike.id + ".strike", "false");
+            }
             this.Set("styles." + style.id + ".strike", "true");
             this.strike = style;
         }
@@ -894,9 +895,11 @@ namespace WorkingHero.Data
             return this.Get<bool>("spells." + spell.id + ".selected");
         }
         public void SetSpellSelected(Spell spell) {
-            // Only one spell can be selected: the previous one is cleared first, which needs
-            // selectedSpell to be set by ResetSelectedSpell beforehand.
-            this.Set("spells." + this.selectedSpell.id + ".selected", "false");
+            // Only one spell can be selected: the previous one, when ResetSelectedSpell found one,
+            // is cleared first.
+            if (this.selectedSpell != null) {
+                this.Set("spells." + this.selectedSpell.id + ".selected", "false");
+            }
             this.Set("spells." + spell.id + ".selected", "true");
             this.selectedSpell = spell;
         }

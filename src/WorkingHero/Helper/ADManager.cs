@@ -159,17 +159,17 @@ namespace WorkingHero.Helper
             {
                 if (www != null && !string.IsNullOrEmpty(www.text))
                 {
-                    XmlDocument xml = new XmlDocument();
-                    // A null resolver stops the parser from fetching external DTDs or entities
-                    // named in the response.
-                    xml.XmlResolver = null;
-                    xml.LoadXml(www.text);
-                    XmlElement xmlNode = xml["timestamp"];
                     try
                     {
-                        // Only the first 10 digits of the time attribute are parsed; a missing
-                        // element or attribute, or a short value, throws here and leaves the
-                        // connection marked as absent.
+                        XmlDocument xml = new XmlDocument();
+                        // A null resolver stops the parser from fetching external DTDs or entities
+                        // named in the response.
+                        xml.XmlResolver = null;
+                        xml.LoadXml(www.text);
+                        XmlElement xmlNode = xml["timestamp"];
+                        // Only the first 10 digits of the time attribute are parsed; a body that
+                        // is not XML, a missing element or attribute, or a short value, throws
+                        // here and leaves the connection marked as absent.
                         int dateInt = System.Convert.ToInt32(xmlNode.GetAttribute("time").Substring(0, 10));
                         print("Get Connection from server: " + dateInt);
                         isHaveConnect = true;
@@ -179,6 +179,7 @@ namespace WorkingHero.Helper
                         print("Failed to load time from Internet: " + e.Message);
                     }
                 }
+                www.Dispose();
             }
             
         }

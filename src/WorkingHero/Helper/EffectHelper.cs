@@ -105,7 +105,9 @@ namespace WorkingHero.Helper
 				if (effectSprite != null) {
 					effectSprite.color = new Color (1, 1, 0);
 				}
-
+				if (text != null) {
+					text.color = new Color (1, 1, 0);
+				}
 				break;
 			}
 		}

@@ -324,6 +324,15 @@ namespace WorkingHero.Helper
                     }
                     noticeCallbacks[queueIndex] = new List<System.Action>();
                 }
+                // A queue held back while this one played goes on now: queue 0, whose notices
+                // wait only for the one playing, or a queue whose playing was asked for.
+                foreach (int waiting in new List<int>(queueList.Keys))
+                {
+                    if (!isPlaying && queueList[waiting].Count > 0 && (waiting == 0 || queueFinishCallbacks.ContainsKey(waiting) && queueFinishCallbacks[waiting] != null))
+                    {
+                        StartNotice(waiting);
+                    }
+                }
             } else
             {
                 // More notices are waiting, so the next one in this queue plays before any stored

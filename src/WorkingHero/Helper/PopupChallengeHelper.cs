@@ -116,8 +116,8 @@ namespace WorkingHero.Helper
         {
             lblChallengesTotal.text = challengesTotal.ToString();
             lblChallengesCompleted.text = challengesCompleted.ToString();
-            // Before any row is built both counters are zero, which gives 0/0 as the bar value.
-            progressBar.value = (float)challengesCompleted / (float)challengesTotal;
+            // Before any row is built both counters are zero, and the bar shows 0.
+            progressBar.value = challengesTotal > 0 ? (float)challengesCompleted / (float)challengesTotal : 0f;
         }
         /// <summary>
         /// 选择按钮回调事件
@@ -197,6 +197,11 @@ namespace WorkingHero.Helper
             }
             else {
                 gameController.OfficeAction(gameController.EndDay);
+            }
+            if (OnFinishPopup != null)
+            {
+                OnFinishPopup();
+                OnFinishPopup = null;
             }
             gameController.ClosePopup();
         }

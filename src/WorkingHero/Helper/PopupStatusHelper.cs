@@ -187,8 +187,14 @@ namespace WorkingHero.Helper
             labels[3].text = style.GetManaRequired(gameController.player.GetStyleLevel(style)).ToString();
         }
 
+        /// <summary>
+        /// Closing the overlay drops the picks that were not confirmed.
+        /// </summary>
         public void OnSelectionOverlayClose()
         {
+            strikeSelected = null;
+            spellSelected = null;
+            stylesSelected = null;
             statusTabs.SetActive(true);
             selectionOverlay.SetActive(false);
         }
@@ -383,7 +389,7 @@ namespace WorkingHero.Helper
 
         /// <summary>
         /// Each pick is applied only if it is non-null. stylesSelected stays null until the styles
-        /// overlay has been opened.
+        /// overlay has been opened, and each close of the overlay clears the picks.
         /// </summary>
         public void OnConfirmButtonClick()
         {
