@@ -841,7 +841,7 @@ public class BattleController : MonoBehaviour {
 	}
 
 	void SetSelfSide() {
-		// The side with the lower running tackle total moves next; the other side has its tackle
+		// The side with the higher running tackle total moves next; the other side has its tackle
 		// added, so a faster side gets turns more often. A tie goes to the player.
 		if (self.tackleCurrent >= opponent.tackleCurrent) {
 			selfSide = true;
@@ -914,7 +914,7 @@ public class BattleController : MonoBehaviour {
 
 	/// <summary>
 	/// Returns the first selected style whose rotated pattern this cell completes, or null. Mana is
-	/// not checked here, and callers compare it themselves.
+	/// not checked here: RunTurn compares it, the AI's GetAICell does not.
 	/// </summary>
 	private Style CheckStyle(CellHelper cell, Player attacker) {
 		List<int> strikeCell = new List<int>(attacker.cellPattern);

@@ -91,7 +91,7 @@ namespace WorkingHero.Helper
         public void StartNotice(int queueIndex = 0, System.Action queueFinishCallback = null)
         {
             // Only a queue that exists and still holds notices is played; otherwise the finish
-            // callback runs at once, so callers always get it exactly once.
+            // callback runs at once.
             if (queueList.ContainsKey(queueIndex) && queueList[queueIndex] != null && queueList[queueIndex].Count > 0)
             {
                 if (queueFinishCallback != null)
@@ -255,8 +255,8 @@ namespace WorkingHero.Helper
                 string text = notice.text;
                 if (!string.IsNullOrEmpty(replaceText1))
                 {
-                    // Only the first placeholder token is filled; an empty replacement leaves it
-                    // in the text.
+                    // Only the &value1& placeholder is filled; an empty replacement leaves it in
+                    // the text.
                     text = text.Replace("&value1&", replaceText1);
                 }
                 noticeText.text = text;
