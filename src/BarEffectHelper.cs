@@ -48,12 +48,12 @@ public class BarEffectHelper : WorkingHero.Helper.Helper
 	{
 		switch (s) {
 		case States.increased:
-			targetValue = (float)Mathf.Abs (targetValue);
+			targetValue = Mathf.Abs (targetValue);
 			barText.color = new Color (0, 1, 0);
 			LabelText.color = new Color (0, 1, 0);
 			break;
 		case States.decreased:
-			targetValue = -(float)Mathf.Abs (targetValue);
+			targetValue = -Mathf.Abs (targetValue);
 			barText.color = new Color (1, 0, 0);
 			LabelText.color = new Color (1, 0, 0);
 			break;

@@ -248,8 +248,7 @@ namespace WorkingHero.Controller {
         /// Without the reset, the same seconds would be added again at the next save.
         /// </summary>
         private void SaveServerTimeToPlayerPref() {
-            int dataCarriage = PlayerPrefs.GetInt("server_time");
-            PlayerPrefs.SetInt("server_time", dataCarriage + currentSessionTicks);
+            PlayerPrefs.SetInt("server_time", PlayerPrefs.GetInt("server_time") + currentSessionTicks);
             PlayerPrefs.Save();
             currentSessionTicks = 0;
         }
@@ -918,7 +917,6 @@ namespace WorkingHero.Controller {
             popups.Add(popupBook);
             popups.Add(popupEquipment);
             popups.Add(popupLearning);
-            popups.Add(popupHomeHea);
             // popups is the list DeactivePopup hides and resets. A new popup must be added here or
             // it will stay open after ClosePopup.
             popups.Add(popupHomeHea);

@@ -211,8 +211,7 @@ namespace WorkingHero.Data
 
             foreach (JSONNode node in jsonNode.Children)
             {
-                var model = new Model(node);
-                collection.Add((T)Convert.ChangeType(model, typeof(T)));
+                collection.Add((T)Convert.ChangeType(new Model(node), typeof(T)));
             }
 
             // Shuffles by sorting on random keys, drawn from a new Random each call.

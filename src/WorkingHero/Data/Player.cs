@@ -710,8 +710,7 @@ namespace WorkingHero.Data
                 // As in the health setter, the old value is taken first, so the bar is told the
                 // change.
                 int original = this.mana;
-                int tmp = Math.Max(Math.Min(value, manaMax), 0);
-                this.Set("mana", tmp);
+                this.Set("mana", Math.Max(Math.Min(value, manaMax), 0));
                 if(gameController != null) {
                     gameController.UpdateManaBar(mana - original);
                 }
@@ -885,8 +884,7 @@ namespace WorkingHero.Data
         }
         public Spell selectedSpell { get; set; }
         public void ResetSelectedSpell() {
-            Spell spell = this.spells.FirstOrDefault(s => s.selected);
-            this.selectedSpell = spell;
+            this.selectedSpell = this.spells.FirstOrDefault(s => s.selected);
         }
         public int GetSpellLevel(Spell spell) {
             return this.Get("spells." + spell.id + ".level");

@@ -71,7 +71,7 @@ namespace WorkingHero.Data
 					var growthKey = Get<string> ("value");
 					// Like the text fills: the model's key Base plus Growth times (player level -
 					// 1), with the level read through the model's playerLevelKey.
-					result = (float) (model.Get<float> (growthKey + "Growth") * Math.Max (0, self.Get<float> (model.Get<string> ("playerLevelKey")) - 1) + model.Get<float> (growthKey + "Base"));
+					result = model.Get<float> (growthKey + "Growth") * Math.Max (0, self.Get<float> (model.Get<string> ("playerLevelKey")) - 1) + model.Get<float> (growthKey + "Base");
 					break;
 				case "coreExtra":
 					var key = Get<string> ("value");

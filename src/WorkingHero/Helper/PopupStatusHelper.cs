@@ -170,7 +170,7 @@ namespace WorkingHero.Helper
             var onTableEntryInit = new EventDelegate(this, "OnTableEntryInit");
             var stylesSelectedModels = new List<Model>();
             foreach (var style in player.selectedStyles)
-                stylesSelectedModels.Add(new Model((style).jsonNode));
+                stylesSelectedModels.Add(new Model(style.jsonNode));
             tableSelectedStyles.Init(stylesSelectedModels, onTableEntryInit);
         }
 
