@@ -97,11 +97,11 @@ namespace WorkingHero.Helper
             labelMind.text = player.mind.ToString();
             labelLuck.text = player.luck.ToString();
             // Refresh property progress bar
-            sliderStrength.value = player.strength / 40.0f;
-            sliderBody.value = player.body / 40.0f;
-            sliderSpeed.value = player.speed / 40.0f;
-            sliderMind.value = player.mind / 40.0f;
-            sliderlLuck.value = player.luck / 40.0f;
+            sliderStrength.value = player.strength / (float)Player.maxBasic;
+            sliderBody.value = player.body / (float)Player.maxBasic;
+            sliderSpeed.value = player.speed / (float)Player.maxBasic;
+            sliderMind.value = player.mind / (float)Player.maxBasic;
+            sliderlLuck.value = player.luck / (float)Player.maxBasic;
             // Refresh work history label
             labelPosition.text = GameController.positions.GetByLevel(player.workPosition).name;
             // Shown as a 30-day figure: a daily salary of 200 reads 6000.
