@@ -19,7 +19,7 @@ public class BarEffectHelper : WorkingHero.Helper.Helper
 	private float targetValue;
 	private float interval = 0.1f;
 	private float time = 2.0f;
-	private double temp;
+	private double currentValue;
 	private int effectPointer;
 	private double increase;
 	private float t;
@@ -61,7 +61,7 @@ public class BarEffectHelper : WorkingHero.Helper.Helper
 			barText.color = new Color (1, 1, 1);
 			LabelText.color = new Color (1, 1, 1);
 			t = 0;
-			temp = 0;
+			currentValue = 0;
 			break;
 		}
 
@@ -97,11 +97,11 @@ public class BarEffectHelper : WorkingHero.Helper.Helper
 	}
 	void Delay()
 	{
-		// The normal state sets t and temp back to zero, so the next Play starts counting from
-		// zero.
+		// The normal state sets t and currentValue back to zero, so the next Play starts counting
+		// from zero.
 		t += interval;
 		if (t <= time) {
-			temp += increase;
+			currentValue += increase;
 			slider.Refresh ();
 			barText.GetComponent<WorkingHero.Helper.LabelHelper> ().Refresh ();
 		} else {

@@ -37,7 +37,7 @@ public class BattleAttackEffectHelper : WorkingHero.Helper.Helper
 	private double increase;
 	private float targetValue;
 	private float t;
-	private double temp;
+	private double currentValue;
 
 
 	#region Com Func
@@ -252,7 +252,7 @@ public class BattleAttackEffectHelper : WorkingHero.Helper.Helper
 	{
 		t += interval;
 		if (t <= time) {
-			temp += increase;
+			currentValue += increase;
 		} else {
 			CancelInvoke ("Delay");
 		}

@@ -443,9 +443,9 @@ public class BattleController : MonoBehaviour {
 							// explodeCurrent is a percentage: attack 20 with explode 150 deals
 							// Math.Round(20 * 150 / 100f) = 30.
 							int damage = (int)Math.Round(attacker.attackCurrent * attacker.explodeCurrent / 100f);
-							int tempHealth = defender.health;
+							int beforeHealth = defender.health;
 							defender.health -= damage;
-							int delta = tempHealth-defender.health;
+							int delta = beforeHealth-defender.health;
 							if (damage > 0) {
 								if (attacker.explodeCurrent > 100) {
 									yield return StartCoroutine(StartExplodeAttackEffect(delta.ToString()));
@@ -816,9 +816,9 @@ public class BattleController : MonoBehaviour {
 	}
 
 	void SetGridCells() {
-		int rand = UnityEngine.Random.Range(0, CellActionsList.Count);
+		int layoutIndex = UnityEngine.Random.Range(0, CellActionsList.Count);
 		System.Random rnd = new System.Random();
-		CellActions[] cellActions = CellActionsList[rand].OrderBy(x => rnd.Next()).ToArray();
+		CellActions[] cellActions = CellActionsList[layoutIndex].OrderBy(x => rnd.Next()).ToArray();
 
 		self.cellPattern = new List<int>();
 		opponent.cellPattern = new List<int>();
@@ -889,12 +889,12 @@ public class BattleController : MonoBehaviour {
 		enemyStrikeCells.RemoveRange(0, enemyStrikeCells.Count);
 		enemyStyleCells.RemoveRange(0, enemyStyleCells.Count);
 
-		List<int> strikeCell = new List<int>(attacker.cellPattern);
-		strikeCell.Add(cell.cellIndex);
+		List<int> newPattern = new List<int>(attacker.cellPattern);
+		newPattern.Add(cell.cellIndex);
 
 		foreach(var pattern in baseStrikePatterns) {
 			if (pattern.Contains(cell.cellIndex)) {
-				if (!pattern.Except(strikeCell).Any()) {
+				if (!pattern.Except(newPattern).Any()) {
 					if (selfSide) {
 						foreach (var idx in pattern) {
 							this.strikeCells.Add(cellHelpers[idx - 1]);
@@ -917,26 +917,26 @@ public class BattleController : MonoBehaviour {
 	/// not checked here: RunTurn compares it, the AI's GetAICell does not.
 	/// </summary>
 	private Style CheckStyle(CellHelper cell, Player attacker) {
-		List<int> strikeCell = new List<int>(attacker.cellPattern);
-		strikeCell.Add(cell.cellIndex);
+		List<int> newPattern = new List<int>(attacker.cellPattern);
+		newPattern.Add(cell.cellIndex);
 
 		this.strikeCells.RemoveRange(0, strikeCells.Count);
 		this.styleCells.RemoveRange(0, styleCells.Count);
 		this.enemyStrikeCells.RemoveRange(0, enemyStrikeCells.Count);
 		this.enemyStyleCells.RemoveRange(0, enemyStyleCells.Count);
-		foreach (var pattern in attacker.selectedStyles) {
-			if (pattern.pattern.Contains(cell.cellIndex)) {
-				if (!pattern.pattern.Except(strikeCell).Any()) {
+		foreach (var style in attacker.selectedStyles) {
+			if (style.pattern.Contains(cell.cellIndex)) {
+				if (!style.pattern.Except(newPattern).Any()) {
 					if (selfSide) {
-						foreach (var idx in pattern.pattern) {
+						foreach (var idx in style.pattern) {
 							this.styleCells.Add(cellHelpers[idx - 1]);
 						}
 					} else {
-						foreach (var idx in pattern.pattern) {
+						foreach (var idx in style.pattern) {
 							this.enemyStyleCells.Add(cellHelpers[idx - 1]);
 						}
 					}
-					return pattern;
+					return style;
 				}
 			}
 		}

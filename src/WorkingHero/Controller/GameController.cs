@@ -198,11 +198,11 @@ namespace WorkingHero.Controller {
                     // as whole seconds, which is the unit the stored "server_time" uses.
                     int serverTime = Convert.ToInt32(xmldoc["timestamp"].GetAttribute("time").Substring(0, 10));
                     if (PlayerPrefs.HasKey("server_time")) {
-                        int output = PlayerPrefs.GetInt("server_time");
+                        int savedServerTime = PlayerPrefs.GetInt("server_time");
                         // The stored value already includes the seconds played in earlier sessions
                         // (see SaveServerTimeToPlayerPref). The difference here therefore measures
                         // only time spent outside the game.
-                        UpdateEnergyOnTimeChanged(output, serverTime);
+                        UpdateEnergyOnTimeChanged(savedServerTime, serverTime);
                     }
                     PlayerPrefs.SetInt("server_time", serverTime);
                     PlayerPrefs.Save();
@@ -671,25 +671,25 @@ namespace WorkingHero.Controller {
             noticeHelper.enabled = true;
             int randomPointer = UnityEngine.Random.Range(1, 101);
             if (randomPointer <= player.workExistence) {
-                int incidentCondition = 0;
+                int totalRate = 0;
                 List<Incident> incidentCandidates = new List<Incident>();
                 Incident selectedIncident = null;
                 // Closed incidents, the incident shown last time and incidents that fail Validate
                 // are excluded, so the same incident never fires twice in a row.
                 foreach (Incident i in incidents.collection.Where(_i => player.Get("incidents." + _i.id + ".closed") < 1)) {
                     if (i.id != player.lastIncidentId && i.Validate(player)) {
-                        incidentCondition += GetOfficeIncidentRate(i);
+                        totalRate += GetOfficeIncidentRate(i);
                         incidentCandidates.Add(i);
                     }
                 }
                 // This is a weighted pick over the total rate. The candidates are shuffled first,
                 // so equal-weight incidents have no positional bias.
-                randomPointer = UnityEngine.Random.Range(1, incidentCondition + 1);
-                int criteria = 0;
+                randomPointer = UnityEngine.Random.Range(1, totalRate + 1);
+                int cumulativeRate = 0;
                 System.Random rnd = new System.Random();
                 foreach (Incident i in incidentCandidates.OrderBy(x => rnd.Next())) {
-                    criteria += GetOfficeIncidentRate(i);
-                    if (randomPointer <= criteria) {
+                    cumulativeRate += GetOfficeIncidentRate(i);
+                    if (randomPointer <= cumulativeRate) {
                         selectedIncident = i;
                         break;
                     }
@@ -1448,10 +1448,10 @@ namespace WorkingHero.Controller {
 
         public void DisplayBarValues() {
             objBars.GetComponent<BoxCollider>().enabled = false;
-            Action CB = () => { objBars.GetComponent<BoxCollider>().enabled = true; };
-            string st = "血氣 (" + player.health + "/" + player.healthMax + ")"
+            Action enableBarsClick = () => { objBars.GetComponent<BoxCollider>().enabled = true; };
+            string barValues = "血氣 (" + player.health + "/" + player.healthMax + ")"
                     + "  " + "精神 (" + player.energy + "/" + player.energyMax + ")";
-            noticeHelper.StartNotice(notices.GetNoticeById("default"), CB, st, 0);
+            noticeHelper.StartNotice(notices.GetNoticeById("default"), enableBarsClick, barValues, 0);
         }
 
         public void DisableIconsClick() {

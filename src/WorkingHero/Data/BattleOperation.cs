@@ -72,30 +72,30 @@ namespace WorkingHero.Data
         public virtual void Execute(Player self, List<Variable> variables, Player opponent, Model model, Action checkVictory)
         {
             // Any target other than "self", including null, resolves to the opponent.
-            var target = this.target == "self" ? self : opponent;
-            var parsedVariable = Convert.ToSingle(target[this.propertyKey]);
+            var targetPlayer = this.target == "self" ? self : opponent;
+            var value = Convert.ToSingle(targetPlayer[this.propertyKey]);
 
             // Throws if variableIndex is outside the variables list; a missing "variableIndex"
             // reads as 0.
             var adjustment = variables[this.variableIndex].AsFloat(self, variables, model, opponent);
 
-            Debug.Log("BattleOperation:\noriginal --- target: " + this.target + ", property: " + propertyKey + ", value: " + target[this.propertyKey] + ", adjustment: " + adjustment);
+            Debug.Log("BattleOperation:\noriginal --- target: " + this.target + ", property: " + propertyKey + ", value: " + targetPlayer[this.propertyKey] + ", adjustment: " + adjustment);
 
             // An unknown type leaves the value unchanged, but the limit and write-back below still
             // run.
             switch (this.type)
             {
                 case "set":
-                    parsedVariable = adjustment;
+                    value = adjustment;
                     break;
                 case "add":
-                    parsedVariable += adjustment;
+                    value += adjustment;
                     break;
                 case "minus":
-                    parsedVariable -= adjustment;
+                    value -= adjustment;
                     break;
                 case "multiply":
-                    parsedVariable *= adjustment;
+                    value *= adjustment;
                     break;
             }
 
@@ -106,44 +106,43 @@ namespace WorkingHero.Data
                 switch (this.limitType)
                 {
                     case "upper":
-                        var newValue = Convert.ToSingle(target[this.limitPropertyKey]);
-                        parsedVariable = Math.Min(newValue, parsedVariable);
+                        value = Math.Min(Convert.ToSingle(targetPlayer[this.limitPropertyKey]), value);
                         break;
                     case "lower":
-                        var oldValue = Convert.ToSingle(target[this.limitPropertyKey]);
-                        parsedVariable = Math.Max(oldValue, parsedVariable);
+                        value = Math.Max(Convert.ToSingle(targetPlayer[this.limitPropertyKey]), value);
                         break;
                     case "upperVariable":
                         // In the variable cases, limitPropertyKey holds an index into variables,
                         // not a property name.
-                        parsedVariable = Math.Min(variables[Convert.ToInt16(this.limitPropertyKey)].AsFloat(self, variables, model, opponent), parsedVariable);
+                        value = Math.Min(variables[Convert.ToInt16(this.limitPropertyKey)].AsFloat(self, variables, model, opponent), value);
                         break;
                     case "lowerVariable":
-                        parsedVariable = Math.Max(variables[Convert.ToInt16(this.limitPropertyKey)].AsFloat(self, variables, model, opponent), parsedVariable);
+                        value = Math.Max(variables[Convert.ToInt16(this.limitPropertyKey)].AsFloat(self, variables, model, opponent), value);
                         break;
                     // In the constant cases, limitPropertyKey holds the number itself.
                     case "upperConstant":
-                        parsedVariable = Math.Min(Convert.ToSingle(this.limitPropertyKey), parsedVariable);
+                        value = Math.Min(Convert.ToSingle(this.limitPropertyKey), value);
                         break;
                     case "lowerConstant":
-                        parsedVariable = Math.Max(Convert.ToSingle(this.limitPropertyKey), parsedVariable);
+                        value = Math.Max(Convert.ToSingle(this.limitPropertyKey), value);
                         break;
                     case ">=0":
-                        parsedVariable = Math.Max(0, parsedVariable);
+                        value = Math.Max(0, value);
                         break;
                 }
             }
 
-            // Converting back to an int property truncates toward zero, so 7.9 is stored as 7.
-            target[this.propertyKey] = Convert.ChangeType(parsedVariable, target[this.propertyKey].GetType());
+            // Converting back to an int property rounds to the nearest, ties to even, so 7.9 is
+            // stored as 8.
+            targetPlayer[this.propertyKey] = Convert.ChangeType(value, targetPlayer[this.propertyKey].GetType());
 
-            // The cast truncates too, so health of 0.5 counts as 0 and triggers the victory check.
-            if (this.propertyKey == "health" && (int)parsedVariable <= 0)
+            // The cast truncates, so health of 0.7 counts as 0 and triggers the victory check.
+            if (this.propertyKey == "health" && (int)value <= 0)
             {
                 checkVictory();
             }
 
-            Debug.Log("BattleOperation\nafter --- target: " + this.target + ", property: " + propertyKey + ", value: " + target[this.propertyKey]);
+            Debug.Log("BattleOperation\nafter --- target: " + this.target + ", property: " + propertyKey + ", value: " + targetPlayer[this.propertyKey]);
         }
     }
 }

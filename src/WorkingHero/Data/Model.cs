@@ -65,21 +65,21 @@ namespace WorkingHero.Data
                 throw new System.NullReferenceException();
             }
 
-            string[] indexes = propertyKey.Split(new[] { '.' });
+            string[] segments = propertyKey.Split(new[] { '.' });
 
             SimpleJSON.JSONNode selectedNode = this.jsonNode;
             try
             {
-                foreach (string index in indexes)
+                foreach (string segment in segments)
                 {
-                    var num = 0;
-                    if (int.TryParse(index, out num))
+                    var arrayIndex = 0;
+                    if (int.TryParse(segment, out arrayIndex))
                     {
-                        selectedNode = selectedNode[num];
+                        selectedNode = selectedNode[arrayIndex];
                     }
                     else
                     {
-                        selectedNode = selectedNode[index];
+                        selectedNode = selectedNode[segment];
                     }
                 }
 
@@ -108,21 +108,21 @@ namespace WorkingHero.Data
                 throw new System.NullReferenceException();
             }
 
-            string[] indexes = propertyKey.Split(new[] { '.' });
+            string[] segments = propertyKey.Split(new[] { '.' });
 
             SimpleJSON.JSONNode selectedNode = this.jsonNode;
             try
             {
-                foreach (string index in indexes)
+                foreach (string segment in segments)
                 {
-                    var num = 0;
-                    if (int.TryParse(index, out num))
+                    var arrayIndex = 0;
+                    if (int.TryParse(segment, out arrayIndex))
                     {
-                        selectedNode = selectedNode[num];
+                        selectedNode = selectedNode[arrayIndex];
                     }
                     else
                     {
-                        selectedNode = selectedNode[index];
+                        selectedNode = selectedNode[segment];
                     }
                 }
 
@@ -152,29 +152,29 @@ namespace WorkingHero.Data
                 throw new System.NullReferenceException();
             }
 
-            string[] indexes = propertyKey.Split(new[] { '.' });
+            string[] segments = propertyKey.Split(new[] { '.' });
 
-            var length = indexes.Length;
+            var segmentsLeft = segments.Length;
             SimpleJSON.JSONNode selectedNode = this.jsonNode;
-            foreach (string index in indexes)
+            foreach (string segment in segments)
             {
-                // length counts the segments left; 1 means this is the last one.
-                if (length == 1)
+                // With one segment left, this is the last one.
+                if (segmentsLeft == 1)
                 {
-                    selectedNode[index] = new JSONData(value);
+                    selectedNode[segment] = new JSONData(value);
                     break;
                 }
                 else
                 {
                     // An absent child compares equal to an empty string; an empty object is put in
                     // its place so the walk can go on.
-                    if (selectedNode[index] == string.Empty)
+                    if (selectedNode[segment] == string.Empty)
                     {
-                        selectedNode.Add(index, new JSONClass());
+                        selectedNode.Add(segment, new JSONClass());
                     }
 
-                    selectedNode = selectedNode[index];
-                    length--;
+                    selectedNode = selectedNode[segment];
+                    segmentsLeft--;
                 }
             }
 
@@ -207,9 +207,9 @@ namespace WorkingHero.Data
         public List<T> GetCollection<T>(string propertyKey, bool random = false)
         {
             var collection = new List<T>();
-            var jsonNode = string.IsNullOrEmpty(propertyKey) ? this.jsonNode : this.jsonNode[propertyKey];
+            var parentNode = string.IsNullOrEmpty(propertyKey) ? this.jsonNode : this.jsonNode[propertyKey];
 
-            foreach (JSONNode node in jsonNode.Children)
+            foreach (JSONNode node in parentNode.Children)
             {
                 collection.Add((T)Convert.ChangeType(new Model(node), typeof(T)));
             }

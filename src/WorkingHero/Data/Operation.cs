@@ -63,7 +63,7 @@ namespace WorkingHero.Data
                     // The level is stored back as a string, so a level of 2 is written as "2".
                     self[propertyKey + "." + Get<string>("value") + ".level"] = (Convert.ToSingle(self[propertyKey + "." + Get<string>("value") + ".level"]) + 1).ToString();
 
-                    string des = string.Empty;
+                    string displayName = string.Empty;
                     switch (propertyKey)
                     {
                         case "styles":
@@ -71,10 +71,10 @@ namespace WorkingHero.Data
                                 Style style = GameController.styles.GetStyleById(Get<string>("value"));
                                 if (style != null)
                                 {
-                                    des = style.name;
+                                    displayName = style.name;
                                     // The notice only shows when the id resolves to a known style;
                                     // an unknown id still changes the level silently.
-                                    self.gameController.noticeHelper.StartNotice(GameController.notices.GetNoticeById("levelUp"), 1, des, 0);
+                                    self.gameController.noticeHelper.StartNotice(GameController.notices.GetNoticeById("levelUp"), 1, displayName, 0);
                                 }
                             }
                             break;
@@ -83,8 +83,8 @@ namespace WorkingHero.Data
                                 Spell spell = GameController.spells.GetSpellById(Get<string>("value"));
                                 if (spell != null)
                                 {
-                                    des = spell.name;
-                                    self.gameController.noticeHelper.StartNotice(GameController.notices.GetNoticeById("levelUp"), 1, des, 0);
+                                    displayName = spell.name;
+                                    self.gameController.noticeHelper.StartNotice(GameController.notices.GetNoticeById("levelUp"), 1, displayName, 0);
                                 }
                             }
                             break;
@@ -99,7 +99,7 @@ namespace WorkingHero.Data
                     self[propertyKey + "." + Get<string>("value") + ".level"] = "1";
                     self[propertyKey + "." + Get<string>("value") + ".id"] = Get<string>("value");
 
-                    string des = string.Empty;
+                    string displayName = string.Empty;
                     switch (propertyKey)
                     {
                         case "styles":
@@ -107,8 +107,8 @@ namespace WorkingHero.Data
                                 Style style = GameController.styles.GetStyleById(Get<string>("value"));
                                 if (style != null)
                                 {
-                                    des = style.name;
-                                    self.gameController.noticeHelper.StartNotice(GameController.notices.GetNoticeById("obtainStyle"), 1, des, 0);
+                                    displayName = style.name;
+                                    self.gameController.noticeHelper.StartNotice(GameController.notices.GetNoticeById("obtainStyle"), 1, displayName, 0);
                                 }
                             }
                             break;
@@ -117,8 +117,8 @@ namespace WorkingHero.Data
                                 Spell spell = GameController.spells.GetSpellById(Get<string>("value"));
                                 if (spell != null)
                                 {
-                                    des = spell.name;
-                                    self.gameController.noticeHelper.StartNotice(GameController.notices.GetNoticeById("obtainSpell"), 1, des, 0);
+                                    displayName = spell.name;
+                                    self.gameController.noticeHelper.StartNotice(GameController.notices.GetNoticeById("obtainSpell"), 1, displayName, 0);
                                 }
                             }
                             break;
@@ -132,26 +132,26 @@ namespace WorkingHero.Data
 
             // The current value is converted to float whatever its stored type, so it must be
             // convertible by Convert.ToSingle.
-            float source = Convert.ToSingle(self[propertyKey]);
+            float current = Convert.ToSingle(self[propertyKey]);
             // With useVariable set, "value" is an index into variables rather than an amount; 2.0
             // picks variables[2]. Otherwise "value" itself is the amount.
-            float target = useVariable ? variables[Convert.ToInt16(value)].AsFloat(self, variables, model, null) : value;
+            float amount = useVariable ? variables[Convert.ToInt16(value)].AsFloat(self, variables, model, null) : value;
             
-            // An unknown type leaves source unchanged, so the property is written back with its
+            // An unknown type leaves the current value unchanged, so the property is written back with its
             // old value.
             switch (type)
             {
                 case "set":
-                    source = target;
+                    current = amount;
                     break;
                 case "add":
-                    source += target;
+                    current += amount;
                     break;
                 case "minus":
-                    source -= target;
+                    current -= amount;
                     break;
                 case "multiply":
-                    source *= target;
+                    current *= amount;
                     break;
                 default:
                     break;
@@ -160,7 +160,7 @@ namespace WorkingHero.Data
             // The result is converted back to the stored value's runtime type, so an int property
             // stays int; for example 3 multiplied by 1.5 gives 4.5, which Convert turns into 4
             // (round to even).
-            self[propertyKey] = Convert.ChangeType(source, self[propertyKey].GetType());
+            self[propertyKey] = Convert.ChangeType(current, self[propertyKey].GetType());
         }
     }
 }

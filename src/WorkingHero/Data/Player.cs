@@ -816,15 +816,15 @@ namespace WorkingHero.Data
                 // level and flags. Changing a returned object does not touch the save, and entries
                 // whose id is not in the table are skipped.
                 foreach(JSONNode node in this.jsonNode["styles"].Children) {
-                    var key = new Model(node);
-                    var item = GameController.styles.GetStyleById(key.Get<string>("id"));
+                    var saved = new Model(node);
+                    var item = GameController.styles.GetStyleById(saved.Get<string>("id"));
                     if(item == null) {
                         continue;
                     }
                     var sty = new Style(item.jsonNode);
-                    sty.level = key.Get("level");
-                    sty.selected = key.Get<bool>("selected");
-                    sty.strike = key.Get<bool>("strike");
+                    sty.level = saved.Get("level");
+                    sty.selected = saved.Get<bool>("selected");
+                    sty.strike = saved.Get<bool>("strike");
                     list.Add(sty);
                 }
                 return list;
@@ -866,14 +866,14 @@ namespace WorkingHero.Data
             get {
                 var list = new List<Spell>();
                 foreach(JSONNode node in this.jsonNode["spells"].Children) {
-                    var key = new Model(node);
-                    var item = GameController.spells.GetSpellById(key.Get<string>("id"));
+                    var saved = new Model(node);
+                    var item = GameController.spells.GetSpellById(saved.Get<string>("id"));
                     if(item == null) {
                         continue;
                     }
                     var spe = new Spell(item.jsonNode);
-                    spe.level = key.Get("level");
-                    spe.selected = key.Get<bool>("selected");
+                    spe.level = saved.Get("level");
+                    spe.selected = saved.Get<bool>("selected");
                     list.Add(spe);
                 }
                 return list;
@@ -908,15 +908,15 @@ namespace WorkingHero.Data
                 // Items are rebuilt on each read from the item table, with the purchased and used
                 // counts from the save. Unknown ids are dropped.
                 foreach(JSONNode node in this.jsonNode["items"].Children) {
-                    var key = new Model(node);
-                    var item = GameController.items.GetItemById(key.Get<string>("id"));
+                    var saved = new Model(node);
+                    var item = GameController.items.GetItemById(saved.Get<string>("id"));
                     if(item == null) {
                         continue;
                     }
-                    var spe = new Item(item.jsonNode);
-                    spe.purchasedQty = key.Get("purchasedQty");
-                    spe.usedQty = key.Get("usedQty");
-                    list.Add(spe);
+                    var owned = new Item(item.jsonNode);
+                    owned.purchasedQty = saved.Get("purchasedQty");
+                    owned.usedQty = saved.Get("usedQty");
+                    list.Add(owned);
                 }
                 return list;
             }

@@ -30,18 +30,18 @@ namespace WorkingHero.Data
 		/// </summary>
 		public void AddFiles ()
 		{
-			foreach (JSONNode jsonNode in jsonNode.Children) {
+			foreach (JSONNode node in jsonNode.Children) {
 				// A root entry without an id gives a path built around an empty name.
-				var manager = new Model ("Data/styles/" + (string) jsonNode ["id"] + ".json");
-				manager.Init ();
-				collection.Add (new Style(manager.jsonNode));
+				var styleFile = new Model ("Data/styles/" + (string) node ["id"] + ".json");
+				styleFile.Init ();
+				collection.Add (new Style(styleFile.jsonNode));
 			}
 		}
 
 		public void AddCollection ()
 		{
-			foreach (JSONNode jsonNode in jsonNode.Children) {
-				collection.Add (new Style(jsonNode));
+			foreach (JSONNode node in jsonNode.Children) {
+				collection.Add (new Style(node));
 			}
 		}
 

@@ -27,8 +27,8 @@ namespace WorkingHero.Data
 
 		public void AddCollection ()
 		{
-			foreach (JSONNode jsonNode in jsonNode.Children) {
-				collection.Add (new Task(jsonNode));
+			foreach (JSONNode node in jsonNode.Children) {
+				collection.Add (new Task(node));
 			}
 		}
 	}

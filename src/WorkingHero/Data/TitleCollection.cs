@@ -21,8 +21,8 @@ namespace WorkingHero.Data
 
 		public void AddCollection ()
 		{
-			foreach (JSONNode jsonNode in jsonNode.Children) {
-				collection.Add (new Title(jsonNode));
+			foreach (JSONNode node in jsonNode.Children) {
+				collection.Add (new Title(node));
 			}
 		}
 

@@ -26,8 +26,8 @@ namespace WorkingHero.Data
 		
 		public void AddCollection ()
 		{
-			foreach (JSONNode jsonNode in jsonNode.Children) {
-				collection.Add (new WorkPosition(jsonNode));
+			foreach (JSONNode node in jsonNode.Children) {
+				collection.Add (new WorkPosition(node));
 			}
 		}
 

@@ -62,9 +62,9 @@ namespace WorkingHero.Helper
 		public bool SetIconSprite (int val, Notice notice = null)
 		{
 			if (iconSprite != null) {
-				string a = iconSprite.spriteName.Remove(iconSprite.spriteName.Length-1) + val.ToString();
-				if (iconSprite.spriteName != a) {
-					StartCoroutine (PlayChangeSpriteEffect (a, notice));
+				string newSpriteName = iconSprite.spriteName.Remove(iconSprite.spriteName.Length-1) + val.ToString();
+				if (iconSprite.spriteName != newSpriteName) {
+					StartCoroutine (PlayChangeSpriteEffect (newSpriteName, notice));
 					return true;
 				}
 			}

@@ -102,7 +102,7 @@ namespace WorkingHero.Helper
 			int sumRate = 0;
 			Incident toStart = null;
 
-			List<Incident> notices = new List<Incident>();
+			List<Incident> candidates = new List<Incident>();
 
 			// The candidates are stories from the district's pool or the shared "hk00" pool that
 			// are not closed.
@@ -111,7 +111,7 @@ namespace WorkingHero.Helper
 				// The story just played is left out, so the same story never plays twice in a row.
 				if (incident.id != gameController.player.lastStoryId && incident.Validate (gameController.player)) {
 					sumRate = sumRate + GetFieldIncidentRate(incident);
-					notices.Add (incident);
+					candidates.Add (incident);
 				}
 			}
 
@@ -122,7 +122,7 @@ namespace WorkingHero.Helper
 			int currentSum = 0;
 			System.Random rnd = new System.Random();
 			// A shuffled order still picks each story with chance rate/sumRate.
-			foreach(Incident incident in notices.OrderBy(x => rnd.Next()))
+			foreach(Incident incident in candidates.OrderBy(x => rnd.Next()))
 			{
 				currentSum += GetFieldIncidentRate (incident);
 				if (randNum <= currentSum) {

@@ -152,7 +152,7 @@ namespace WorkingHero.Helper
             // view.
             int weightTotal = 0;
             IncidentCollection challengeIncidents = GameController.challengeIncidents;
-            List<Incident> collection2 = new List<Incident>();
+            List<Incident> candidates = new List<Incident>();
             Incident incident = null;
             foreach (Incident challengeIncident in challengeIncidents.collection.Where(
                 i => i.pool == challenge.pool && gameController.player.Get<int>("challengeIncidents." + i.id + ".closed") < 1))
@@ -160,7 +160,7 @@ namespace WorkingHero.Helper
                 if (challengeIncident.Validate(gameController.player))
                 {
                     weightTotal += challengeIncident.rate;
-                    collection2.Add(challengeIncident);
+                    candidates.Add(challengeIncident);
                 }
             }
 
@@ -170,12 +170,12 @@ namespace WorkingHero.Helper
             System.Random rnd = new System.Random();
             // Shuffling before the cumulative walk does not change each incident's chance, which
             // stays its rate over the total.
-            foreach (var kvPair in collection2.OrderBy(x => rnd.Next()))
+            foreach (var candidate in candidates.OrderBy(x => rnd.Next()))
             {
-                weightNow += kvPair.rate;
+                weightNow += candidate.rate;
                 if (roll <= weightNow)
                 {
-                    incident = kvPair;
+                    incident = candidate;
                     break;
                 }
             }

@@ -78,7 +78,7 @@ namespace WorkingHero.Helper
 
             var player = gameController.player;
             // 計算此次工作可取得工作經驗
-            int exp = task.workExperience * (100 + GetWorkExperienceExtra(task) + GetMoodMultiplier() + player.mind) / 100;
+            int exp = task.workExperience * (100 + GetWorkExperienceExtra(task) + GetMoodBonus() + player.mind) / 100;
             // 下一個工作階級
             if (++level >= task.maxLevel)
             {
@@ -131,7 +131,7 @@ namespace WorkingHero.Helper
         /// 獲得當前心情對工作經驗獲得比例的加成
         /// </summary>
         /// <returns></returns>
-        private int GetMoodMultiplier()
+        private int GetMoodBonus()
         {
             // The mood bracket (mood / 20, capped at 4) scaled by 15, less 30: mood 0 to 19 gives
             // -30, mood 45 gives 0, mood 80 or more gives 30.
