@@ -64,7 +64,12 @@ namespace WorkingHero.Tests
                             stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 12\r\nConnection: close\r\n\r\nService busy"));
                         }
                 }
+                // Stop ends the wait with a SocketException, or the next wait after it with an
+                // InvalidOperationException.
                 catch (SocketException)
+                {
+                }
+                catch (InvalidOperationException)
                 {
                 }
             }) { IsBackground = true }.Start();
