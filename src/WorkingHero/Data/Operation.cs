@@ -137,8 +137,8 @@ namespace WorkingHero.Data
             // picks variables[2]. Otherwise "value" itself is the amount.
             float amount = useVariable ? variables[Convert.ToInt16(value)].AsFloat(self, variables, model, null) : value;
             
-            // An unknown type leaves the current value unchanged, so the property is written back with its
-            // old value.
+            // An unknown type leaves the current value unchanged, so the property is written back
+            // with its old value.
             switch (type)
             {
                 case "set":
